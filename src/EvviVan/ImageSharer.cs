@@ -1,0 +1,12 @@
+using EvviVan;
+
+namespace EvviVan
+{
+    /// <summary>
+    /// One of three empty NS_VideoSharer subclasses, told apart only by interface.
+    /// </summary>
+    public class ImageSharer : NS_VideoSharer, IImageSharer
+    {
+
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class RealtimeReflection : MonoBehaviour {
+    public  Transform       reflectionPlaneTransform;
+
+    private ReflectionProbe probe;
+    private Transform       probeTransform;
+    private Transform       cameraTransform;
+    public  bool            updateReflection = true;
+
+    void Awake() {
+        probe           = GetComponent<ReflectionProbe>();
+        probeTransform  = GetComponent<Transform>();
+        // Camera.main is read only once, so a later main camera is not followed.
+        cameraTransform = Camera.main.transform;
+
+        // Without all four references, this script never renders the probe.
+        if (probe != null && probeTransform != null && cameraTransform != null && reflectionPlaneTransform != null) {
+            StartCoroutine(UpdateProbeCoroutine());
+        }
+    }
+    
+    void UpdateProbe() {
+        // update the probeTransform's position
+        Vector3 reflectionManeRelative = reflectionPlaneTransform.worldToLocalMatrix.MultiplyPoint3x4(cameraTransform.position);
+        // Negating local y mirrors the camera across the plane's local XZ plane.
+        reflectionManeRelative.y *= -1;
+        Vector3 probeManeRelative = reflectionPlaneTransform.localToWorldMatrix.MultiplyPoint3x4(reflectionManeRelative);
+        probeTransform.position = probeManeRelative;
+        probe.RenderProbe();
+    }
+
+    IEnumerator UpdateProbeCoroutine() {
+        // Renders every second frame. Clearing updateReflection or disabling the object ends the
+        // loop for good, since Awake does not run again.
+        while (updateReflection) {
+            UpdateProbe();
+            yield return null;
+            yield return null;
+        }
+    }
+}

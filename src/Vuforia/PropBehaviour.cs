@@ -1,0 +1,9 @@
+namespace Vuforia
+{
+    /// <summary>
+    /// This class is responsible for registering Prop with Vuforia.
+    /// </summary>
+    public class PropBehaviour : PropAbstractBehaviour
+    {
+    }
+}

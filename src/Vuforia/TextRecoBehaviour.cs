@@ -1,0 +1,10 @@
+namespace Vuforia
+{
+    /// <summary>
+    /// This class is responsible for registering TextReco tracker with
+    /// Vuforia.
+    /// </summary>
+    public class TextRecoBehaviour : TextRecoAbstractBehaviour
+    {
+    }
+}

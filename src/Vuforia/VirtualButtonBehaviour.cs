@@ -1,0 +1,9 @@
+namespace Vuforia
+{
+    /// <summary>
+    /// A simple virtual button -- see VirtualButtonAbstractBehaviour
+    /// </summary>
+    public class VirtualButtonBehaviour : VirtualButtonAbstractBehaviour
+    {
+    }
+}
