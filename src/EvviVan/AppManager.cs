@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 namespace EvviVan
 {
-    public class AppManager : MonoBehaviour
+    public partial class AppManager : MonoBehaviour
     {
         // LIFECYCLE METHODS
 

@@ -4,7 +4,8 @@ namespace EvviVan
     {
         Development,
         Testing,
-        Public
+        Public,
+        Undefined
     }
 
     public enum BlendMode

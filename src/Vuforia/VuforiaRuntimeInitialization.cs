@@ -11,6 +11,7 @@ namespace Vuforia
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         static void InitPlatform()
         {
+            BehaviourComponentFactory.Instance = new VuforiaBehaviourComponentFactory();
             VuforiaUnity.SetAssetInitializationParameters();
             VuforiaRuntime.Instance.InitPlatform(CreateUnityPlayer());
         }

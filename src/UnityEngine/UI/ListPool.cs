@@ -5,7 +5,7 @@ namespace UnityEngine.UI
     /// <summary>
     /// Pool of reusable lists; lists are cleared when released.
     /// </summary>
-    internal static class ListPool<T>
+    internal static partial class ListPool<T>
     {
         /// <summary>
         /// Nothing runs on get and Clear runs on release, so Get hands out empty lists. A list must

@@ -1,0 +1,45 @@
+// Stand-in for Unity's event data and handler interfaces (UnityEngine.EventSystems).
+using System;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
+    public partial class BaseEventData
+    {
+        protected EventSystem m_EventSystem;
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public bool used { get; private set; }
+        public void Use() { used = true; }
+        public void Reset() { used = false; }
+        public GameObject selectedObject
+        {
+            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
+            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value); }
+        }
+    }
+
+    public partial class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public int pointerId;
+        public Vector2 position;
+        public Vector2 delta;
+        public Vector2 pressPosition;
+        public InputButton button;
+        public int clickCount;
+        public float clickTime;
+        public bool eligibleForClick;
+        public GameObject pointerEnter;
+        public GameObject pointerPress;
+    }
+}
