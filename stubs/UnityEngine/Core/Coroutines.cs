@@ -119,10 +119,7 @@ namespace UnityEngine
         internal float m_Progress;
         public virtual bool isDone { get { return m_IsDone; } }
         public virtual float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

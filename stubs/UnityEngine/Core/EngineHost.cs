@@ -44,9 +44,11 @@ namespace UnityEngine
             CallAll("Update");
             foreach (var co in s_Coroutines.ToArray()) if (co.Ready()) co.Resume();
             CallAll("LateUpdate");
+            Canvas.ForceUpdateCanvases();
             foreach (var co in s_Coroutines.ToArray())
                 if (co.m_EndOfFrame && !co.m_Done && co.m_WaitFrame <= Time.frameCount + 1) co.Resume();
             ProcessDestroys();
+            Input.HostEndFrame();
             if (s_ReloadPending) { s_ReloadPending = false; Reload(); }
         }
 

@@ -192,22 +192,13 @@ namespace UnityEngine
         public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
-            var r = GetComponentsInParent(type, includeInactive);
-            return r.Length > 0 ? r[0] : null;
-        }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return Cast<T>(GetComponentsInParent(typeof(T), includeInactive)); }
-        public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive)
-        {
-            var r = new List<Component>();
             for (Transform t = transform; t != null; t = t.m_Parent)
             {
                 var go = t.m_GameObject;
                 if (!includeInactive && !go.activeInHierarchy) continue;
-                foreach (var c in go.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) r.Add(c);
+                foreach (var c in go.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
             }
-            return r.ToArray();
+            return null;
         }
         static T[] Cast<T>(Component[] cs)
         {
@@ -235,18 +226,6 @@ namespace UnityEngine
                 if (ok && (!rooted || t.m_Parent == null)) return go;
             }
             return null;
-        }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in s_All.ToArray()) if (go.activeInHierarchy && go.tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var r = new List<GameObject>();
-            foreach (var go in s_All.ToArray()) if (go.activeInHierarchy && go.tag == tag) r.Add(go);
-            return r.ToArray();
         }
 
         // ---- messages ----

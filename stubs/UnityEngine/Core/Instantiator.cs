@@ -26,7 +26,7 @@ namespace UnityEngine
         static void MakeObjects(GameObject src, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
         {
             var go = new GameObject(src.m_Name, true);
-            go.tag = src.tag; go.layer = src.layer; go.m_ActiveSelf = src.m_ActiveSelf; go.hideFlags = src.hideFlags;
+            go.tag = src.tag; go.layer = src.layer; go.m_ActiveSelf = src.m_ActiveSelf;
             map[src] = go;
             foreach (var c in src.m_Components)
             {
@@ -62,12 +62,24 @@ namespace UnityEngine
             foreach (var f in FieldsOf(src.GetType())) f.SetValue(dst, CopyValue(f.GetValue(src), map));
         }
 
+        static Delegate Repoint(Delegate d, Dictionary<object, object> map)
+        {
+            Delegate r = null;
+            foreach (var one in d.GetInvocationList())
+            {
+                var nd = one.Target is Object o && map.TryGetValue(o, out var m) ? Delegate.CreateDelegate(one.GetType(), m, one.Method) : one;
+                r = Delegate.Combine(r, nd);
+            }
+            return r;
+        }
+
         static object CopyValue(object v, Dictionary<object, object> map)
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             Type t = v.GetType();
-            if (t.IsValueType || v is string || v is Type || v is Delegate) return v;
+            if (v is Delegate d) return Repoint(d, map);
+            if (t.IsValueType || v is string || v is Type) return v;
             if (map.TryGetValue(v, out var done)) return done;
             if (v is Array a)
             {

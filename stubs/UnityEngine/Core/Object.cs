@@ -15,11 +15,10 @@ namespace UnityEngine
             get { return this is Component c && (object)c.m_GameObject != null ? c.m_GameObject.m_Name : m_Name; }
             set { if (this is Component c && (object)c.m_GameObject != null) c.m_GameObject.m_Name = value; else m_Name = value; }
         }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return m_InstanceID; }
         public override string ToString() { return (name ?? "") + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return m_InstanceID; }
-        public override bool Equals(object other) { return other is Object o ? this == o : (other == null && m_Destroyed); }
+        public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && m_Destroyed); }
 
         static bool IsNull(Object o) { return (object)o == null || o.m_Destroyed; }
         public static bool operator ==(Object a, Object b)

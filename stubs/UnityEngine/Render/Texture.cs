@@ -1,4 +1,4 @@
-// Stand-in for Unity's Texture, Texture2D and RenderTexture (UnityEngine): pixel arrays, PNG/JPEG via ImageSharp 2.1.13.
+// Stand-in for Unity's Texture, Texture2D, RenderTexture and texture enums (UnityEngine): pixel arrays, PNG/JPEG via ImageSharp 2.1.13.
 using System;
 using System.IO;
 using SixLabors.ImageSharp;
@@ -6,18 +6,18 @@ using SixLabors.ImageSharp.PixelFormats;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14, RGBAFloat = 20 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
     public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public partial class Texture : Object
     {
         internal int m_Width, m_Height;
         internal Color[] m_Pixels = new Color[0];
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public int width { get { return m_Width; } }
+        public int height { get { return m_Height; } }
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 

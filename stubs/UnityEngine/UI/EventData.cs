@@ -19,12 +19,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public bool used { get; private set; }
         public void Use() { used = true; }
-        public void Reset() { used = false; }
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value); }
-        }
     }
 
     public partial class PointerEventData : BaseEventData

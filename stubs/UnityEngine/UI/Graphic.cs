@@ -8,11 +8,9 @@ namespace UnityEngine
     {
         float m_Alpha = 1f;
         public Mesh HostMesh;
-        public bool cull;
         public void SetMesh(Mesh mesh) { HostMesh = mesh; }
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
         public float GetAlpha() { return m_Alpha; }
-        public void Clear() { HostMesh = null; }
     }
 }
 
@@ -46,7 +44,6 @@ namespace UnityEngine.UI
         public virtual Color color { get { return m_Color; } set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
         public CanvasRenderer canvasRenderer
         {
             get { var r = GetComponent<CanvasRenderer>(); return r != null ? r : gameObject.AddComponent<CanvasRenderer>(); }

@@ -15,7 +15,7 @@ namespace UnityEngine.Events
     {
         internal List<Delegate> m_Calls = new List<Delegate>();
         internal void Add(Delegate d) { if (d != null) m_Calls.Add(d); }
-        internal void Remove(Delegate d) { int i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
+        internal void Remove(Delegate d) { m_Calls.RemoveAll(x => x.Equals(d)); }
         // Invocation runs over a copy, so listeners may add or remove listeners while being called.
         internal Delegate[] Snapshot() { return m_Calls.ToArray(); }
         public void RemoveAllListeners() { m_Calls.Clear(); }
