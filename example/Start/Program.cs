@@ -18,6 +18,7 @@ namespace Start
     {
         public const float Dt = 1f / 30f;
         public static bool Quit;
+        public static int SleepMs = (int)(Dt * 1000f);
         public static string Mode;
         static Action s_After;
         static string s_Message;
@@ -61,9 +62,8 @@ namespace Start
         public static void Frame()
         {
             EngineHost.Step(Dt);
-            Input.HostEndFrame();
             Watch();
-            Thread.Sleep((int)(Dt * 1000f));
+            Thread.Sleep(SleepMs);
         }
 
         // Prints screen changes and augmentations shown or hidden.
