@@ -124,7 +124,7 @@ namespace EvviVan
             // Set before running. Otherwise nested StartEditorCoroutine calls would stop after one
             // step. The whole computation finishes before this method returns.
             s_ComputeMesh = true;
-            s_OnComputeProgress = onComputeProgress;
+            s_OnComputeProgress = onComputeProgress ?? delegate { };
             s_StartTime = Time.realtimeSinceStartup;
             StartEditorCoroutine(ComputeMeshCoroutine());
         }

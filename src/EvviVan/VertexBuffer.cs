@@ -939,6 +939,11 @@ namespace EvviVan
                 m_Submeshes[submeshIndex].Add(index1);
                 m_Submeshes[submeshIndex].Add(index2);
                 m_Submeshes[submeshIndex].Add(index3);
+                foreach (var corner in new[] { index1, index2, index3 })
+                {
+                    m_Vertices[corner].subMesh = submeshIndex;
+                    (m_Vertices[corner].triangles ?? (m_Vertices[corner].triangles = new List<int>())).Add(m_Submeshes[submeshIndex].Count - 3);
+                }
             }
 
             // Bounds grow around triangle centroids, not vertices, so they can be smaller than the

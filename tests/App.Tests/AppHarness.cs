@@ -19,8 +19,9 @@ namespace App.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
         public string Persistent { get { return Path.Combine(Dir, "persistent"); } }
 
-        // edit may change the served files (Server.Put) or the baked folder before the app starts.
-        public AppHarness(Action<AppHarness, string> edit = null, bool toMain = true)
+        // edit may change the served files (Server.Put), the baked folder or PlayerPrefs before the app starts;
+        // unless firstLaunch, the first-time screens are already dismissed (ToggleFirstTime 0).
+        public AppHarness(Action<AppHarness, string> edit = null, bool toMain = true, bool firstLaunch = false)
         {
             _dataSets = _tracker.GetDataSets().ToList();
             string root = Start.App.RepoRoot(), src = Path.Combine(root, "src", "StreamingAssets"), baked = Path.Combine(Dir, "StreamingAssets");
@@ -35,10 +36,11 @@ namespace App.Tests
                 File.Copy(f, to);
             }
             File.WriteAllText(Path.Combine(baked, "appdata.xml"), Patch(File.ReadAllText(Path.Combine(src, "appdata.xml"))));
-            edit?.Invoke(this, baked);
             Start.App.SleepMs = 2;
             Start.App.Configure(Persistent, baked);
             HostSettings.externalStoragePath = Path.Combine(Dir, "sdcard");
+            if (!firstLaunch) PlayerPrefs.SetInt("ToggleFirstTime", 0);
+            edit?.Invoke(this, baked);
             EngineHost.LoadScene(Start.Scene.Build);
             if (toMain && !RunUntil(() => Start.App.Mode == "Main", 900)) throw new Exception("app did not reach the main screen: " + Start.App.Mode);
         }
