@@ -433,6 +433,7 @@ namespace EvviVan
                 }
             }
             PlayerPrefs.SetString("lastVersion", Application.version);
+            _showFirstTimeUI = PlayerPrefs.GetInt("ToggleFirstTime", 1) == 1;
 
             // Account for window sizes other than full screen on the video player surfaces
             if (_mp4SurfaceGO != null && _gifSurfaceGO != null)
@@ -500,7 +501,7 @@ namespace EvviVan
 
             // Wait for the datasets to finish loading
             progressBar.Start(ProgressBarTextMode.ShowItemsProgress, DataStore.whileLoadingDataSets, true, 5f);
-            while (progressBar.isRunning)
+            while (progressBar.isRunning || !targetTracker.Initialized)
             {
                 yield return null;
             }

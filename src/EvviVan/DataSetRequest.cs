@@ -83,7 +83,7 @@ namespace EvviVan
                 } 
                 else 
                 {
-                    SetError("[DataSetRequest] Download new DataSet Failed: " + xmlRequest.error + " : " +datRequest.error );
+                    DebugManager.LogError("[DataSetRequest] Download new DataSet Failed: " + xmlRequest.error + " : " +datRequest.error );
                 }
                 
                 xmlRequest.Dispose();

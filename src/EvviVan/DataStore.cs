@@ -159,12 +159,12 @@ namespace EvviVan
 
         public static string         startupFailureTitle
         {
-            get { return PlayerPrefs.GetString ("startup_failure_title", appData.Settings.startupFailureTitle); }
+            get { return PlayerPrefs.GetString ("startup_failure_title", (appData ?? new AppData ()).Settings.startupFailureTitle); }
         }
 
         public static string         startupFailureText
         {
-            get { return PlayerPrefs.GetString ("startup_failure_text", appData.Settings.startupFailureText); }
+            get { return PlayerPrefs.GetString ("startup_failure_text", (appData ?? new AppData ()).Settings.startupFailureText); }
         }
 
         public static string         noInternetTitle

@@ -616,9 +616,9 @@ namespace EvviVan
             
             if (_overrideDict != null) // Reset Overrideable states
             {
-                // All() is used only for its side effect. Every assignment yields false, so All
-                // stops after the first key and resets just that one Override.
-                _overrideDict.Keys.All(oride => oride.isApplied = oride.isApplying = false);
+                // All() is used only for its side effect; each reset yields true, so every
+                // Override is reset.
+                _overrideDict.Keys.All(oride => !(oride.isApplied = oride.isApplying = false));
                 _overrideDict.Clear();
             }
 
@@ -734,8 +734,8 @@ namespace EvviVan
                 DebugManager.Log("[TrackableInstance] TemporarilyHideAugmentations: " + trackableBehaviour.TrackableName + " duration: " + duration);
                 float startTime = Time.time;
                 // Moves the content far off-screen instead of deactivating it, so its scripts and
-                // state survive the grace period. LateUpdate puts it back only once the instance
-                // is enabled again.
+                // state survive the grace period. It is put back when the hide ends.
+                Vector3 localPosition = rootGO.transform.localPosition;
                 rootGO.transform.position = new Vector3(-99999999f, -99999999f, -99999999f);
                 AudioSource[] sources = rootGO.GetComponentsInChildren<AudioSource>();
                 foreach (AudioSource source in sources) { source.mute = true; }
@@ -745,6 +745,7 @@ namespace EvviVan
                     yield return null;
                 }
                 foreach (AudioSource source in sources) { source.mute = false; }
+                rootGO.transform.localPosition = localPosition;
             }
         }
 

@@ -106,4 +106,10 @@ namespace Vuforia
         void Update() { VuforiaARController.Instance.OnFrame(); }
         void OnApplicationPause(bool paused) { VuforiaARController.Instance.OnPause(paused); }
     }
+
+    // The AR camera's part of the scene (its VuforiaBehaviour): unloading the scene stops the device.
+    internal class VuforiaSceneCamera : MonoBehaviour
+    {
+        void OnDestroy() { VuforiaARController.Instance.OnSceneUnloaded(); }
+    }
 }

@@ -38,8 +38,17 @@ namespace Vuforia
             camera.Start();
             TrackerManager.Instance.GetTracker<ObjectTracker>().Start();
             mHasStarted = true;
+            new UnityEngine.GameObject("ARCamera").AddComponent<VuforiaSceneCamera>();
             VuforiaHost.Print("started");
             foreach (Action callback in mStarted.ToArray()) callback();
+        }
+
+        // The scene holding the AR camera is unloaded: the device stops, and the next scene starts AR again.
+        internal void OnSceneUnloaded()
+        {
+            mHasStarted = false;
+            TrackerManager.Instance.GetTracker<ObjectTracker>().Stop();
+            CameraDevice.Instance.Deinit();
         }
 
         internal void OnPause(bool paused)
