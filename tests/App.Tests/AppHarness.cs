@@ -36,7 +36,10 @@ namespace App.Tests
                 File.Copy(f, to);
             }
             File.WriteAllText(Path.Combine(baked, "appdata.xml"), Patch(File.ReadAllText(Path.Combine(src, "appdata.xml"))));
-            Start.App.SleepMs = 2;
+            var warmUp = new HTTP.Request("GET", Server.Url + "dev/appdata.xml");
+            warmUp.Send();
+            while (!warmUp.isDone) System.Threading.Thread.Sleep(5);
+            Start.App.SleepMs = 5;
             Start.App.Configure(Persistent, baked);
             HostSettings.externalStoragePath = Path.Combine(Dir, "sdcard");
             if (!firstLaunch) PlayerPrefs.SetInt("ToggleFirstTime", 0);

@@ -40,7 +40,7 @@ namespace UnityEngine.EventSystems
             GameObject hit = null;
             foreach (var c in sorted)
                 foreach (var g in c.GetComponentsInChildren<Graphic>())
-                    if (g.HostHitTest(screenPos, c)) hit = g.gameObject;
+                    if (Reachable(g.gameObject) && g.HostHitTest(screenPos, c)) hit = g.gameObject;
             return hit;
         }
 
