@@ -45,7 +45,8 @@ P("C7 RealtimeReflection: probe at " + probe.transform.position + ", rendered " 
 
 var sb = On<SimpleButton>(N("Button")); sb.myUnityEvent = new UnityEvent(); sb.myUnityEvent.AddListener(() => P("C8 SimpleButton: event invoked"));
 sb.emailSubject = "Hello there"; sb.gameObject.SetActive(true);
-foreach (int fn in new[] { 0, 1, -1 }) { sb.buttonFunction = (SimpleButton.Button_Function)fn; sb.SendMessage("OnMouseDown"); } // Unity's click message
+On<BoxCollider>(sb.gameObject); sb.transform.position = cam.transform.position + cam.transform.forward * 10; // a click on its collider
+foreach (int fn in new[] { 0, 1, -1 }) { sb.buttonFunction = (SimpleButton.Button_Function)fn; Input.HostTap(new Vector2(Screen.width / 2f, Screen.height / 2f)); F(1); }
 
 foreach (ModelResizer.ResizeMode mode in Enum.GetValues(typeof(ModelResizer.ResizeMode)))
 {   // the bounds box is the model's child: extents (2,1,4) at (1,0.5,0), goal (1,1,1)

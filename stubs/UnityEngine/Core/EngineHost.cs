@@ -41,6 +41,9 @@ namespace UnityEngine
 
             foreach (var mb in Behaviours())
                 if (!mb.m_Started && !mb.m_Destroyed && mb.m_OnEnabled && mb.m_GameObject.activeInHierarchy) { mb.m_Started = true; mb.Internal_Send("Start"); }
+            RaycastHit hit; // OnMouseDown goes to the scripts of the collider under a press, before Update
+            if (Input.GetMouseButtonDown(0) && Camera.main != null && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit))
+                foreach (var mb in hit.collider.GetComponents<MonoBehaviour>()) if (mb.enabled) mb.Internal_Send("OnMouseDown");
             CallAll("Update");
             foreach (var co in s_Coroutines.ToArray()) if (co.Ready()) co.Resume();
             CallAll("LateUpdate");

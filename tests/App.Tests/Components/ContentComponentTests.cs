@@ -120,11 +120,14 @@ public class ContentComponentTests : ComponentTest
     [InlineData(SimpleButton.Button_Function.WEB_URL, "http://shop.example/a")]
     public void SimpleButtonInvokesItsEventOrOpensItsUrl(SimpleButton.Button_Function fn, string url)
     {
+        var cam = N("Camera", null, typeof(Camera)); cam.tag = "MainCamera"; cam.SetActive(true);
         var b = N("Button", null, typeof(BoxCollider)).AddComponent<SimpleButton>();
+        b.transform.position = new Vector3(0, 0, 5);
         b.buttonFunction = fn; b.emailSubject = "Hello there"; b.webURL = "http://shop.example/a";
         int calls = 0; b.myUnityEvent = new UnityEngine.Events.UnityEvent(); b.myUnityEvent.AddListener(() => calls++);
         b.gameObject.SetActive(true); Application.OpenURL("none");
-        b.SendMessage("OnMouseDown"); // what Unity sends on a click over the collider
+        Input.HostTap(new Vector2(Screen.width / 2f, Screen.height / 2f)); // a click over the collider
+        Frames(1);
         Assert.Equal(url, Application.lastOpenedURL);
         Assert.Equal(url == "none" ? 1 : 0, calls);
     }
