@@ -15,7 +15,6 @@ namespace RenderHeads.Media.AVProVideo
         private readonly List<Action<MediaPlayer, EventType, ErrorCode>> _listeners = new List<Action<MediaPlayer, EventType, ErrorCode>>();
 
         public void AddListener(Action<MediaPlayer, EventType, ErrorCode> call) { _listeners.Add(call); }
-        public void RemoveListener(Action<MediaPlayer, EventType, ErrorCode> call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke(MediaPlayer mp, EventType et, ErrorCode ec)
         {

@@ -20,7 +20,6 @@ namespace Picker
         private Vector2 _normalizedPosition = new Vector2(0f, 1f);
 
         public PickerItem selectedItem { get { return _selected; } }
-        public Vector2 normalizedPosition { get { return _normalizedPosition; } }
 
         public void ScrollTo(PickerItem item, bool immediate)
         {

@@ -54,20 +54,8 @@ namespace HutongGames.PlayMaker
             return nv;
         }
 
-        public FsmFloat GetFsmFloat(string name) { return Get<FsmFloat>(name); }
-        public FsmInt GetFsmInt(string name) { return Get<FsmInt>(name); }
-        public FsmBool GetFsmBool(string name) { return Get<FsmBool>(name); }
-        public FsmString GetFsmString(string name) { return Get<FsmString>(name); }
         public FsmColor GetFsmColor(string name) { return Get<FsmColor>(name); }
-        public FsmVector2 GetFsmVector2(string name) { return Get<FsmVector2>(name); }
         public FsmVector3 GetFsmVector3(string name) { return Get<FsmVector3>(name); }
-        public FsmGameObject GetFsmGameObject(string name) { return Get<FsmGameObject>(name); }
-        public FsmEnum GetFsmEnum(string name, Type enumType)
-        {
-            var v = Get<FsmEnum>(name);
-            if (v.EnumType == null) { v.EnumType = enumType; v.Value = (Enum)Enum.ToObject(enumType, 0); }
-            return v;
-        }
     }
 
     public class FsmEventData

@@ -21,7 +21,6 @@ namespace Vuforia
 
         public string TrackableName { get { return mTrackableName; } }
         public Trackable Trackable { get { return mTrackable; } }
-        public Status CurrentStatus { get { return mStatus; } }
 
         public void RegisterTrackableEventHandler(ITrackableEventHandler handler)
         {

@@ -15,8 +15,6 @@ namespace Vuforia
         private FocusMode mFocus = FocusMode.FOCUS_MODE_NORMAL;
 
         internal bool IsInitialized { get; private set; }
-        internal bool IsTorchOn { get { return mTorch; } }
-        internal CameraDirection Direction { get { return mDirection; } }
         internal FocusMode CurrentFocusMode { get { return mFocus; } }
 
         public bool Init(CameraDirection direction = CameraDirection.CAMERA_DEFAULT)

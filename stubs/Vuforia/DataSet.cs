@@ -41,8 +41,6 @@ namespace Vuforia
 
         public IEnumerable<Trackable> GetTrackables() { return mTrackables.ToList(); }
 
-        public bool Contains(Trackable trackable) { return trackable != null && mTrackables.Contains(trackable); }
-
         private bool LoadXml(string xmlPath)
         {
             if (IsLoaded) return Fail(xmlPath, "dataset already loaded");

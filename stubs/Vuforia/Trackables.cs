@@ -7,7 +7,6 @@ namespace Vuforia
     public interface Trackable
     {
         string Name { get; }
-        int ID { get; }
     }
 
     public interface ExtendedTrackable : Trackable
@@ -18,9 +17,7 @@ namespace Vuforia
     // One target of a loaded dataset (image, cylinder, multi, object or VuMark template).
     internal class DataSetTrackable : ExtendedTrackable
     {
-        static int s_NextId = 1;
         public string Name { get; private set; }
-        public int ID { get; private set; }
         public string Kind { get; private set; }
         public bool ExtendedTracking { get; private set; }
 
@@ -28,10 +25,7 @@ namespace Vuforia
         {
             Name = name;
             Kind = kind;
-            ID = s_NextId++;
         }
-
-        public static int NextId() { return s_NextId++; }
 
         public bool StartExtendedTracking()
         {
@@ -49,28 +43,11 @@ namespace Vuforia
         public string StringValue { get; private set; }
         public string HexStringValue { get; private set; }
         public ulong NumericValue { get; private set; }
-
-        internal InstanceId(InstanceIdType type, string value)
-        {
-            DataType = type;
-            StringValue = value ?? "";
-            if (type == InstanceIdType.NUMERIC) NumericValue = ulong.Parse(StringValue);
-            HexStringValue = type == InstanceIdType.BYTES ? StringValue.ToLowerInvariant()
-                : Convert.ToHexString(Encoding.UTF8.GetBytes(StringValue)).ToLowerInvariant();
-        }
     }
 
     public class VuMarkTarget : Trackable
     {
         public string Name { get; private set; }
-        public int ID { get; private set; }
         public InstanceId InstanceId { get; private set; }
-
-        internal VuMarkTarget(string name, InstanceId instanceId)
-        {
-            Name = name;
-            InstanceId = instanceId;
-            ID = DataSetTrackable.NextId();
-        }
     }
 }

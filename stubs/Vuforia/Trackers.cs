@@ -81,7 +81,6 @@ namespace Vuforia
         }
 
         public IEnumerable<DataSet> GetDataSets() { return mDataSets.ToList(); }
-        public IEnumerable<DataSet> GetActiveDataSets() { return mActive.ToList(); }
         internal bool IsDataSetActive(DataSet dataSet) { return dataSet != null && mActive.Contains(dataSet); }
     }
 
@@ -102,13 +101,6 @@ namespace Vuforia
         }
 
         public IEnumerable<TrackableBehaviour> GetTrackableBehaviours() { return Live(); }
-
-        public IEnumerable<TrackableBehaviour> GetActiveTrackableBehaviours()
-        {
-            return Live().Where(b => b.CurrentStatus == TrackableBehaviour.Status.DETECTED
-                || b.CurrentStatus == TrackableBehaviour.Status.TRACKED
-                || b.CurrentStatus == TrackableBehaviour.Status.EXTENDED_TRACKED).ToList();
-        }
 
         public VuMarkManager GetVuMarkManager() { return mVuMarkManager; }
     }

@@ -21,9 +21,7 @@ namespace Vuforia
             if (mHasStarted) callback();
         }
 
-        public void UnregisterVuforiaStartedCallback(Action callback) { mStarted.Remove(callback); }
         public void RegisterOnPauseCallback(Action<bool> callback) { mPause.Add(callback); }
-        public void UnregisterOnPauseCallback(Action<bool> callback) { mPause.Remove(callback); }
 
         internal void OnFrame()
         {

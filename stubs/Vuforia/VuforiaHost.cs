@@ -24,33 +24,6 @@ namespace Vuforia
             Refresh();
         }
 
-        // A VuMark instance of template `name` enters or leaves the view (VuMark callbacks, then its status).
-        public static void SetVuMarkInView(string name, InstanceIdType type, string value, bool inView)
-        {
-            VuMarkAbstractBehaviour behaviour = TrackerManager.Instance.GetStateManager().Live()
-                .OfType<VuMarkAbstractBehaviour>().FirstOrDefault(b => b.TrackableName == name);
-            VuMarkManager manager = TrackerManager.Instance.GetStateManager().GetVuMarkManager();
-            if (behaviour != null && inView && CanTrack(behaviour))
-            {
-                VuMarkTarget target = behaviour.VuMarkTarget;
-                if (target == null || target.InstanceId.DataType != type || target.InstanceId.StringValue != value)
-                {
-                    // One behaviour per template: a new instance replaces the one in view, which is lost first.
-                    if (target != null && behaviour.CurrentStatus != TrackableBehaviour.Status.NOT_FOUND)
-                    {
-                        behaviour.SetStatus(TrackableBehaviour.Status.NOT_FOUND);
-                        foreach (Action<VuMarkTarget> callback in manager.mLost.ToArray()) callback(target);
-                    }
-                    behaviour.VuMarkTarget = target = new VuMarkTarget(name, new InstanceId(type, value));
-                    foreach (Action<VuMarkAbstractBehaviour> callback in manager.mBehaviourDetected.ToArray()) callback(behaviour);
-                }
-                foreach (Action<VuMarkTarget> callback in manager.mDetected.ToArray()) callback(target);
-            }
-            SetTargetInView(name, inView);
-            if (behaviour != null && !inView && behaviour.VuMarkTarget != null)
-                foreach (Action<VuMarkTarget> callback in manager.mLost.ToArray()) callback(behaviour.VuMarkTarget);
-        }
-
         internal static void Print(string line) { Console.WriteLine("[Vuforia] " + line); }
 
         private static bool CanTrack(TrackableBehaviour behaviour)

@@ -17,8 +17,6 @@ namespace UnityEngine
     {
         internal Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Class)] public sealed partial class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)]
@@ -26,7 +24,6 @@ namespace UnityEngine
     {
         public string componentMenu { get; }
         public int componentOrder { get; }
-        public AddComponentMenu(string menuName) { componentMenu = menuName; }
         public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
     }
     public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1 }

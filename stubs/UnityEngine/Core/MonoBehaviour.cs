@@ -27,7 +27,6 @@ namespace UnityEngine
                 return m;
             }
         }
-        internal bool HasMessage(string name) { return FindMethod(GetType(), name, 0) != null; }
 
         internal void Internal_Send(string name, params object[] args)
         {
@@ -80,10 +79,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null && routine.m_Owner == this) routine.Stop();
-        }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in m_Coroutines.ToArray()) if (co.m_Root == routine) co.Stop();
         }
         public void StopAllCoroutines()
         {

@@ -4,6 +4,5 @@ namespace UnityEngine.SceneManagement
     public static partial class SceneManager
     {
         public static void LoadScene(int sceneBuildIndex) { EngineHost.RequestReload(); }
-        public static void LoadScene(string sceneName) { EngineHost.RequestReload(); }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public static string dataPath { get { return HostSettings.dataPath; } }
         public static string streamingAssetsPath { get { return HostSettings.streamingAssetsPath; } }
         public static string persistentDataPath { get { return HostSettings.persistentDataPath; } }
-        public static string temporaryCachePath { get { return HostSettings.temporaryCachePath; } }
         public static NetworkReachability internetReachability { get { return HostSettings.internetReachability; } }
         public static void OpenURL(string url)
         {

@@ -31,7 +31,6 @@ namespace UnityEngine
     {
         readonly Object[] m_All;
         internal AssetBundleRequest(Object[] all) { m_All = all; m_IsDone = true; }
-        public Object asset { get { return m_All.Length > 0 ? m_All[0] : null; } }
         public Object[] allAssets { get { return m_All; } }
     }
 }

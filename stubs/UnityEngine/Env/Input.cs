@@ -23,12 +23,9 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; private set; }
         public static DeviceOrientation deviceOrientation { get; private set; } = DeviceOrientation.Portrait;
         public static Gyroscope gyro { get { return s_Gyro; } }
-        public static bool GetMouseButton(int button) { return s_Held[button]; }
         public static bool GetMouseButtonDown(int button) { return s_Down[button]; }
         public static bool GetMouseButtonUp(int button) { return s_Up[button]; }
-        public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key); }
 
         public static void HostSetMousePosition(Vector2 position) { mousePosition = new Vector3(position.x, position.y, 0f); }
         public static void HostSetMouseButton(int button, bool pressed)
@@ -50,8 +47,6 @@ namespace UnityEngine
         }
         public static void HostPressKey(KeyCode key) { HostSetKey(key, true); s_PressedKeys.Add(key); }
         static readonly HashSet<KeyCode> s_PressedKeys = new HashSet<KeyCode>();
-        public static void HostSetDeviceOrientation(DeviceOrientation orientation) { deviceOrientation = orientation; }
-        public static void HostSetGravity(Vector3 gravity) { s_Gyro.m_Gravity = gravity; }
 
         public static void HostEndFrame()
         {

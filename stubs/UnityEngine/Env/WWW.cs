@@ -101,7 +101,6 @@ namespace UnityEngine
             return null;
         }
 
-        public string url { get { return m_Url; } }
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Done ? 1f : m_Progress; } }
         public string error { get { return m_Done ? m_Error : null; } }
@@ -170,7 +169,6 @@ namespace UnityEngine
         public void Dispose() { if (!m_Done) m_Cancel.Cancel(); }
 
         public static string EscapeURL(string s) { return System.Web.HttpUtility.UrlEncode(s, Encoding.UTF8); }
-        public static string UnEscapeURL(string s) { return System.Web.HttpUtility.UrlDecode(s, Encoding.UTF8); }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url, Math.Max(0, version)); }
     }

@@ -27,34 +27,11 @@ namespace UnityEngine
 
         public static float value => (Next() & 0x7FFFFFu) / (float)0x7FFFFF;
 
-        public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max)
         {
             if (min == max) return min;
             if (min < max) return (int)(min + (long)(Next() % (ulong)((long)max - min)));
             return (int)(min - (long)(Next() % (ulong)((long)min - max)));
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float zc = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(1f - zc * zc);
-                return new Vector3(r * (float)Math.Cos(a), r * (float)Math.Sin(a), zc);
-            }
-        }
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
-        public static Vector2 insideUnitCircle
-        {
-            get { float a = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(value); return new Vector2(r * (float)Math.Cos(a), r * (float)Math.Sin(a)); }
-        }
-        public static Quaternion rotation
-        {
-            get
-            {
-                Quaternion q = new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                return Quaternion.Dot(q, q) < 1e-6f ? Quaternion.identity : q.normalized;
-            }
         }
     }
 }

@@ -45,14 +45,7 @@ namespace UnityEngine
             get { Vector2 r = AnchorReference; return new Vector2(m_LocalPosition.x - r.x, m_LocalPosition.y - r.y); }
             set { Vector2 r = AnchorReference; m_LocalPosition = new Vector3(r.x + value.x, r.y + value.y, m_LocalPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; }
-        }
 
-        public Vector2 anchorMin { get => m_AnchorMin; set => Change(() => m_AnchorMin = value); }
-        public Vector2 anchorMax { get => m_AnchorMax; set => Change(() => m_AnchorMax = value); }
         public Vector2 pivot { get => m_Pivot; set => Change(() => m_Pivot = value); }
         public Vector2 sizeDelta { get => m_SizeDelta; set => Change(() => m_SizeDelta = value); }
 

@@ -67,17 +67,9 @@ namespace UnityEngine
         public void SetBool(int id, bool value) { m_Values[id] = value ? 1f : 0f; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public bool GetBool(int id) { return m_Triggers.Contains(id) || Get(id) != 0f; }
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { m_Values[id] = value; }
-        public float GetFloat(string name) { return Get(StringToHash(name)); }
-        public float GetFloat(int id) { return Get(id); }
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
         public void SetInteger(int id, int value) { m_Values[id] = value; }
-        public int GetInteger(string name) { return (int)Get(StringToHash(name)); }
-        public int GetInteger(int id) { return (int)Get(id); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { m_Triggers.Add(id); }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { m_Triggers.Remove(id); }
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
     public partial class ParticleSystem : Component
     {
         internal bool m_Playing, m_EmissionEnabled = true;
-        public bool isPlaying { get { return m_Playing; } }
         public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
@@ -36,8 +35,6 @@ namespace UnityEngine
     public sealed partial class Light : Behaviour
     {
         public int cullingMask { get; set; } = -1;
-        public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
     }
 
     public sealed partial class ReflectionProbe : Behaviour

@@ -24,7 +24,6 @@ namespace UnityEngine
         public Vector4[] tangents { get { return Copy(m_Tangents); } set { m_Tangents = Copy(value); } }
         public Vector2[] uv { get { return Copy(m_UVs[0]); } set { m_UVs[0] = Copy(value); } }
         public Vector2[] uv2 { get { return Copy(m_UVs[1]); } set { m_UVs[1] = Copy(value); } }
-        public Color[] colors { get { return Copy(m_Colors); } set { m_Colors = Copy(value); } }
         public Color32[] colors32
         {
             get { var r = new Color32[m_Colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i]; return r; }
@@ -39,7 +38,6 @@ namespace UnityEngine
             if (channel < 0 || channel > 3) throw new ArgumentOutOfRangeException(nameof(channel));
             m_UVs[channel] = uvs.ToArray();
         }
-        public void SetColors(List<Color> inColors) { m_Colors = inColors.ToArray(); }
         public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
 
         public int subMeshCount
@@ -51,12 +49,6 @@ namespace UnityEngine
                 while (m_SubMeshes.Count > value) m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1);
                 while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]);
             }
-        }
-
-        public int[] triangles
-        {
-            get { var all = new List<int>(); foreach (var s in m_SubMeshes) all.AddRange(s); return all.ToArray(); }
-            set { int[] t = Checked(value); m_SubMeshes.Clear(); m_SubMeshes.Add(t); RecalculateBounds(); }
         }
 
         int[] Checked(IList<int> indices)
@@ -81,7 +73,6 @@ namespace UnityEngine
 
         public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) { SetTriangles((IList<int>)triangles, submesh, calculateBounds); }
-        public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles, submesh, true); }
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) { SetTriangles((IList<int>)triangles, submesh, calculateBounds); }
         void SetTriangles(IList<int> triangles, int submesh, bool calculateBounds)
         {

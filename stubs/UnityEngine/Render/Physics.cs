@@ -10,7 +10,6 @@ namespace UnityEngine
         internal bool m_Enabled = true;
         public Collider() { s_All.Add(this); }
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public virtual Bounds bounds { get { return new Bounds(transform != null ? transform.position : Vector3.zero, Vector3.zero); } }
 
         internal static List<Collider> Live() { s_All.RemoveAll(c => !c); return new List<Collider>(s_All); }
         internal virtual bool Intersect(Ray ray, float maxDistance, out float distance, out Vector3 normal) { distance = 0f; normal = Vector3.zero; return false; }
@@ -20,19 +19,6 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 e = size * 0.5f;
-                var b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(m.MultiplyPoint3x4(center + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
-                return b;
-            }
-        }
 
         internal override bool Intersect(Ray ray, float maxDistance, out float distance, out Vector3 normal)
         {

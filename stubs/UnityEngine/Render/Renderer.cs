@@ -10,7 +10,6 @@ namespace UnityEngine
         bool[] m_Instanced = new bool[0];
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public int sortingOrder { get; set; }
 
         public Material sharedMaterial
         {
@@ -46,37 +45,14 @@ namespace UnityEngine
             get { for (int i = 0; i < m_Materials.Length; i++) Instance(i); return (Material[])m_Materials.Clone(); }
             set { sharedMaterials = value; for (int i = 0; i < m_Instanced.Length; i++) m_Instanced[i] = true; }
         }
-
-        internal virtual Bounds LocalBounds() { return new Bounds(Vector3.zero, Vector3.zero); }
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds lb = LocalBounds();
-                if (transform == null) return lb;
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Vector3 c = lb.center, e = lb.extents;
-                var wb = new Bounds(m.MultiplyPoint3x4(c), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    wb.Encapsulate(m.MultiplyPoint3x4(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
-                return wb;
-            }
-        }
     }
 
     public partial class MeshRenderer : Renderer
     {
-        internal override Bounds LocalBounds()
-        {
-            var mf = gameObject != null ? gameObject.GetComponent<MeshFilter>() : null;
-            return mf != null && mf.sharedMesh != null ? mf.sharedMesh.bounds : base.LocalBounds();
-        }
     }
 
     public partial class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
-        internal override Bounds LocalBounds() { return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds(); }
     }
 
     public sealed partial class MeshFilter : Component
@@ -84,15 +60,5 @@ namespace UnityEngine
         Mesh m_Mesh;
         bool m_Instanced;
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; m_Instanced = false; } }
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_Mesh == null) { m_Mesh = new Mesh(); m_Instanced = true; }
-                else if (!m_Instanced) { var c = (Mesh)Object.Instantiate(m_Mesh); c.name = m_Mesh.name + " Instance"; m_Mesh = c; m_Instanced = true; }
-                return m_Mesh;
-            }
-            set { m_Mesh = value; m_Instanced = true; }
-        }
     }
 }

@@ -8,8 +8,6 @@ namespace UnityEngine
 {
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
     public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public partial class Texture : Object
@@ -18,8 +16,6 @@ namespace UnityEngine
         internal Color[] m_Pixels = new Color[0];
         public int width { get { return m_Width; } }
         public int height { get { return m_Height; } }
-        public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
         internal void Alloc(int w, int h)
         {
@@ -43,28 +39,11 @@ namespace UnityEngine
 
         bool In(int x, int y) { return x >= 0 && y >= 0 && x < m_Width && y < m_Height; }
         public void SetPixel(int x, int y, Color color) { if (In(x, y)) m_Pixels[y * m_Width + x] = color; }
-        public Color GetPixel(int x, int y)
-        {
-            if (m_Width == 0 || m_Height == 0) return default(Color);
-            x = Math.Clamp(x, 0, m_Width - 1); y = Math.Clamp(y, 0, m_Height - 1);
-            return m_Pixels[y * m_Width + x];
-        }
-        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length < m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, m_Pixels, m_Pixels.Length);
-        }
         public Color32[] GetPixels32()
         {
             var r = new Color32[m_Pixels.Length];
             for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
             return r;
-        }
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length < m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = colors[i];
         }
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -85,7 +64,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { applyCount++; }
 
         public bool Resize(int width, int height) { Alloc(width, height); return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { Alloc(width, height); this.format = format; mipmap = hasMipMap; return true; }
 
         Image<Rgba32> ToImage()
         {
@@ -101,15 +79,6 @@ namespace UnityEngine
         public byte[] EncodeToPNG()
         {
             using (var img = ToImage()) using (var ms = new MemoryStream()) { img.SaveAsPng(ms); return ms.ToArray(); }
-        }
-        public byte[] EncodeToJPG() { return EncodeToJPG(75); }
-        public byte[] EncodeToJPG(int quality)
-        {
-            using (var img = ToImage()) using (var ms = new MemoryStream())
-            {
-                img.SaveAsJpeg(ms, new SixLabors.ImageSharp.Formats.Jpeg.JpegEncoder { Quality = Math.Clamp(quality, 1, 100) });
-                return ms.ToArray();
-            }
         }
 
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
@@ -145,9 +114,6 @@ namespace UnityEngine
         {
             Alloc(width, height); this.depth = depth; this.format = format;
         }
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
-        public bool IsCreated() { return m_Created; }
         internal void Fill(Color c) { m_Created = true; for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = c; }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera;
         public int sortingOrder;
-        public float scaleFactor = 1f;
 
         // Runs pending layout rebuilds, then rebuilds dirty graphics' meshes (Unity does this before rendering).
         public static void ForceUpdateCanvases()

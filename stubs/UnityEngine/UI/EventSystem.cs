@@ -14,7 +14,6 @@ namespace UnityEngine.EventSystems
         }
 
         GameObject m_Selected;
-        public GameObject currentSelectedGameObject { get { return m_Selected; } }
         public void SetSelectedGameObject(GameObject selected) { m_Selected = selected; }
 
         protected override void OnEnable() { base.OnEnable(); current = this; }
@@ -22,7 +21,6 @@ namespace UnityEngine.EventSystems
 
         // The pointer is the host's mouse/touch position (Input.mousePosition).
         public bool IsPointerOverGameObject() { return HostRaycast(Input.mousePosition) != null; }
-        public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
 
         // The GameObject of the topmost raycast-target Graphic under a screen point, or null.
         public static GameObject HostRaycast(Vector2 screenPos)

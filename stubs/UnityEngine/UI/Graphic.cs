@@ -10,7 +10,6 @@ namespace UnityEngine
         public Mesh HostMesh;
         public void SetMesh(Mesh mesh) { HostMesh = mesh; }
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
-        public float GetAlpha() { return m_Alpha; }
     }
 }
 
@@ -79,7 +78,6 @@ namespace UnityEngine.UI
 
         // The vertices and triangle indices of the last rebuild (a dirty graphic is rebuilt first).
         public List<UIVertex> HostVertices { get { if (m_VertsDirty) HostRebuild(); return m_HostVerts; } }
-        public List<int> HostIndices { get { if (m_VertsDirty) HostRebuild(); return m_HostIndices; } }
 
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {

@@ -13,9 +13,7 @@ namespace UnityEngine.UI
         [SerializeField] bool m_PreserveAspect;
 
         public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
-        public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; SetAllDirty(); } }
         public Type type { get { return m_Type; } set { m_Type = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; SetVerticesDirty(); } }
         public float fillAmount
         {
             get { return m_FillAmount; }
@@ -46,7 +44,6 @@ namespace UnityEngine.UI
 
         public override Texture mainTexture { get { return m_Texture; } }
         public Texture texture { get { return m_Texture; } set { if (m_Texture == value) return; m_Texture = value; SetVerticesDirty(); SetMaterialDirty(); } }
-        public Rect uvRect { get { return m_UVRect; } set { if (m_UVRect == value) return; m_UVRect = value; SetVerticesDirty(); } }
 
         protected override void OnPopulateMesh(VertexHelper vh)
         {
@@ -72,8 +69,6 @@ namespace UnityEngine.UI
             get { return m_Text; }
             set { string v = value ?? string.Empty; if (v == m_Text) return; m_Text = v; SetVerticesDirty(); SetLayoutDirty(); }
         }
-        public Font font { get { return m_Font; } set { m_Font = value; SetAllDirty(); } }
-        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; SetVerticesDirty(); SetLayoutDirty(); } }
 
         // Plain text metrics: each character half the font size wide, each line 1.15 font sizes high.
         public virtual float preferredWidth
@@ -83,8 +78,6 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get { return string.IsNullOrEmpty(m_Text) ? 0f : m_Text.Split('\n').Length * m_FontSize * 1.15f; } }
         public virtual float minWidth { get { return 0; } }
         public virtual float minHeight { get { return 0; } }
-        public virtual float flexibleWidth { get { return -1; } }
-        public virtual float flexibleHeight { get { return -1; } }
         public virtual int layoutPriority { get { return 0; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }

@@ -11,10 +11,8 @@ namespace UnityEngine.UI
         void CalculateLayoutInputVertical();
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
     }
     public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
@@ -24,7 +22,7 @@ namespace UnityEngine.UI
     public partial class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
     {
         [SerializeField] bool m_IgnoreLayout;
-        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1, m_FlexibleHeight = -1;
+        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1;
         [SerializeField] int m_LayoutPriority = 1;
 
         public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { if (Set(ref m_IgnoreLayout, value)) SetDirty(); } }
@@ -32,8 +30,6 @@ namespace UnityEngine.UI
         public virtual float minHeight { get { return m_MinHeight; } set { if (Set(ref m_MinHeight, value)) SetDirty(); } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { if (Set(ref m_PreferredWidth, value)) SetDirty(); } }
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { if (Set(ref m_PreferredHeight, value)) SetDirty(); } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { if (Set(ref m_FlexibleWidth, value)) SetDirty(); } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { if (Set(ref m_FlexibleHeight, value)) SetDirty(); } }
         public virtual int layoutPriority { get { return m_LayoutPriority; } set { if (Set(ref m_LayoutPriority, value)) SetDirty(); } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -48,13 +44,10 @@ namespace UnityEngine.UI
     {
         public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
         public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
-        public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect); }
         public static float GetMinWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.minWidth, 0); }
         public static float GetMinHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.minHeight, 0); }
         public static float GetPreferredWidth(RectTransform rect) { return Mathf.Max(GetMinWidth(rect), GetLayoutProperty(rect, e => e.preferredWidth, 0)); }
         public static float GetPreferredHeight(RectTransform rect) { return Mathf.Max(GetMinHeight(rect), GetLayoutProperty(rect, e => e.preferredHeight, 0)); }
-        public static float GetFlexibleWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.flexibleWidth, 0); }
-        public static float GetFlexibleHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.flexibleHeight, 0); }
 
         // Among the enabled, non-ignoring ILayoutElements on the rect's GameObject, the highest layoutPriority
         // with a value >= 0 wins (largest value on a tie); none gives defaultValue.

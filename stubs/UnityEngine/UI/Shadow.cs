@@ -22,8 +22,6 @@ namespace UnityEngine.UI
         protected Shadow() { }
 
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; Dirty(); } }
-        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; Dirty(); } }
-        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; Dirty(); } }
         void Dirty() { if (graphic != null) graphic.SetVerticesDirty(); }
 
         // Appends a copy of verts[start..end) and turns the originals into the shadow (offset, shadow colour),

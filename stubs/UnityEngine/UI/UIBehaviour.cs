@@ -16,6 +16,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnCanvasGroupChanged() { }
         protected virtual void OnCanvasHierarchyChanged() { }
         public virtual bool IsActive() { return enabled && gameObject != null && gameObject.activeInHierarchy; }
-        public bool IsDestroyed() { return this == null; }
     }
 }

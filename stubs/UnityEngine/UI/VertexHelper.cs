@@ -12,7 +12,6 @@ namespace UnityEngine
         public Vector4 tangent;
         public Color32 color;
         public Vector2 uv0;
-        public Vector2 uv1;
         public static UIVertex simpleVert
         {
             get { return new UIVertex { normal = new Vector3(0, 0, -1), tangent = new Vector4(1, 0, 0, -1), color = new Color32(255, 255, 255, 255) }; }
@@ -29,14 +28,12 @@ namespace UnityEngine.UI
 
         public VertexHelper() { }
         public int currentVertCount { get { return m_Verts.Count; } }
-        public int currentIndexCount { get { return m_Indices.Count; } }
         public void Clear() { m_Verts.Clear(); m_Indices.Clear(); }
         public void Dispose() { Clear(); }
 
         public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
         public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
 
-        public void AddVert(UIVertex v) { m_Verts.Add(v); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
         {
             var v = UIVertex.simpleVert;
@@ -44,14 +41,6 @@ namespace UnityEngine.UI
             m_Verts.Add(v);
         }
         public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = m_Verts.Count;
-            for (int i = 0; i < 4; i++) m_Verts.Add(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
 
         // A triangle stream: every three vertices are one triangle.
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
