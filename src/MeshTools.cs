@@ -78,14 +78,15 @@ public class MeshTools : MonoBehaviour
     //Combine renderers/meshes
     public void CombineChildren()
     {
-        // Clears earlier buffers so repeated calls start from an empty list.
+        // Clears earlier buffers so repeated calls start from an empty list and a new buffer.
         if (m_Vbos == null) m_Vbos = new List<VertexBuffer>();
         else m_Vbos.Clear();
+        m_Vbo = null;
 
-        // Only descendants are walked. The root's own renderer is never added. The root's local
-        // scale seeds the accumulated scale.
+        // Only descendants are walked. The root's own renderer is never added. The vertices are in
+        // the root's own space, so its scale doesn't count towards mirroring.
         for (int i = 0; i < transform.childCount; i++)
-            AddRenderers(transform.GetChild(i), transform.localScale);
+            AddRenderers(transform.GetChild(i), Vector3.one);
 
         // Each buffer becomes one child object with one submesh per distinct material.
         for (int i = 0; i < m_Vbos.Count; i++)
@@ -295,20 +296,17 @@ public class MeshTools : MonoBehaviour
             for (int i = 0; i < vertices.Length; i++)
             {
                 // Positions take the translation. Normals and tangents go through MultiplyVector,
-                // which ignores it.
+                // which ignores it. A tangent's w (its handedness) is kept.
                 m_Vertices.Add(subMatrix.MultiplyPoint3x4(vertices[i]));
-                // Attributes absent on the source mesh are skipped, so these lists can be shorter
-                // than m_Vertices.
-                if (i < normals.Length)
-                    m_Normals.Add(subMatrix.MultiplyVector(normals[i]));
-                if (i < tangents.Length)
-                    m_Tangents.Add(subMatrix.MultiplyVector(tangents[i]));
-                if (i < uv1s.Length)
-                    m_Uv1s.Add(uv1s[i]);
-                if (i < uv2s.Length)
-                    m_Uv2s.Add(uv2s[i]);
-                if (i < colors.Length)
-                    m_Colors.Add(colors[i]);
+                // Every list gets one entry per vertex, a default where the source mesh has none,
+                // so the lists stay in step with m_Vertices.
+                m_Normals.Add(i < normals.Length ? subMatrix.MultiplyVector(normals[i]) : Vector3.zero);
+                Vector4 tangent = i < tangents.Length ? tangents[i] : Vector4.zero;
+                Vector3 direction = subMatrix.MultiplyVector(tangent);
+                m_Tangents.Add(new Vector4(direction.x, direction.y, direction.z, tangent.w));
+                m_Uv1s.Add(i < uv1s.Length ? uv1s[i] : Vector2.zero);
+                m_Uv2s.Add(i < uv2s.Length ? uv2s[i] : Vector2.zero);
+                m_Colors.Add(i < colors.Length ? colors[i] : new Color32(255, 255, 255, 255));
             }
         }
 

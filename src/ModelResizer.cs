@@ -152,8 +152,8 @@ public class ModelResizer : MonoBehaviour {
         //--calculate model scale
         _modelScale = Vector3.one * scale;
 
-        //-- map bounds center into the model's local space
-        Vector3 localSpaceCenter = Vector3.Scale(_boundsCollider.center, _boundsTransform.localScale);
+        //-- bounds center in the box's own space; TransformPoint applies the box's scale
+        Vector3 localSpaceCenter = _boundsCollider.center;
         //-- convert local offset to world point 'center'
         Vector3 worldSpaceCenter = _boundsTransform.TransformPoint(localSpaceCenter);
 

@@ -176,8 +176,8 @@ namespace EvviVan
                 Debug.Log("Simplify Mesh After. Vert: " + m_BaseVbo.vertexCount + " Tris: " + m_BaseVbo.indexCount / 3);
             }
 
-            // m_Vbos is only handed to SubDivide. With combineChildren off, the list stays empty
-            // after the clear above and no objects are created.
+            // With combineChildren off, the combined buffer is handed on whole instead of
+            // subdivided.
             if (combineChildren)
             {
                 Debug.Log("Subdivide Mesh Before. SubDivisions: " + m_Vbos.Count);
@@ -190,6 +190,10 @@ namespace EvviVan
                 StartEditorCoroutine(m_BaseVbo.SubDivide(m_Vbos, minimumDivisionLevels, maxDivisionLevels, divisionSlimnessRatio, xzIsUniform, xyIsUniform, zxIsUniform));
                 Debug.Log("Subdivide Mesh After. SubDivisions: " + m_Vbos.Count);
             }
+            else
+            {
+                m_Vbos.Add(m_BaseVbo);
+            }
 
             Debug.Log("Create GameObjects");
             for (int i = 0; i < m_Vbos.Count; i++)
@@ -200,7 +204,7 @@ namespace EvviVan
                 if (subVbo.vertexCount == 0)
                     continue;
 
-                subVbo.UpdateMesh(false, false, false);
+                subVbo.UpdateMesh(generateSecondaryUVs, recalculateNormals, optimizeMesh);
 
                 var subGO = new GameObject(subVbo.name);
                 subGO.transform.SetParent(transform, false);

@@ -293,9 +293,10 @@ namespace EvviVan
 
                 if (vIndex < tangs.Length)
                 {
-                    // Only the xyz part of the tangent is transformed, the same way as a direction
-                    // vector.
+                    // The xyz part of the tangent is transformed as a direction vector; w keeps the
+                    // handedness.
                     vert.tangent = localToLocal.MultiplyVector(tangs[vIndex]);
+                    vert.tangent.w = tangs[vIndex].w;
                 }
 
                 if (vIndex < uv_0s.Length)
@@ -430,10 +431,10 @@ namespace EvviVan
                     belowThreshold = false;
                 }
 
-                // Progress starts at 0.5 and falls as vertices are removed. For example, with 1000
-                // vertices and 600 still in the heap, (600 - 1000) / 1000 * 0.5 + 0.5 = 0.3.
+                // Progress starts at 0.5 and rises as vertices are removed. For example, with 1000
+                // vertices and 600 still in the heap, (1000 - 600) / 1000 * 0.5 + 0.5 = 0.7.
                 MeshTools2.s_OnComputeProgress.Invoke("Simplify", name,
-                    (s_SortedCost.Count - s_Vertices.Count) / (float) s_Vertices.Count * .5f + .5f);
+                    (s_Vertices.Count - s_SortedCost.Count) / (float) s_Vertices.Count * .5f + .5f);
                 // Yields once per collapse so the work is spread across frames.
                 yield return null;
             }
@@ -465,14 +466,26 @@ namespace EvviVan
                     var i1 = submesh[j];
                     var i2 = submesh[j + 1];
                     var i3 = submesh[j + 2];
-                    // A triangle is dropped if any of its original corners was collapsed. Its
-                    // surface is expected to be covered by the neighbours' triangles around the
-                    // survivor.
-                    if (!s_ShiftedVertexIndices.ContainsKey(i1) ||
-                        !s_ShiftedVertexIndices.ContainsKey(i2) ||
-                        !s_ShiftedVertexIndices.ContainsKey(i3))
+                    // Each corner is resolved to the vertex it was collapsed into. A triangle is
+                    // dropped once two of its corners meet.
+                    while (s_ReplacedVertexIndices.ContainsKey(i1))
                     {
-                        // triangle no longer has all 3 indices, skip.
+                        i1 = s_ReplacedVertexIndices[i1];
+                    }
+
+                    while (s_ReplacedVertexIndices.ContainsKey(i2))
+                    {
+                        i2 = s_ReplacedVertexIndices[i2];
+                    }
+
+                    while (s_ReplacedVertexIndices.ContainsKey(i3))
+                    {
+                        i3 = s_ReplacedVertexIndices[i3];
+                    }
+
+                    if (i1 == i2 || i2 == i3 || i1 == i3)
+                    {
+                        // triangle has collapsed, skip.
                     }
                     else
                     {

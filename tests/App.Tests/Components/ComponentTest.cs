@@ -13,48 +13,88 @@ public abstract class ComponentTest : IDisposable
     readonly List<GameObject> _made = new List<GameObject>();
     protected static readonly Material Lit = new Material(Shader.Find("Standard")) { name = "Lit" };
 
-    protected GameObject N(string name, Transform parent = null, params Type[] types)
+    protected GameObject NewObject(string name, Transform parent = null, params Type[] componentTypes)
     {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.SetParent(parent, false);
-        foreach (var t in types) go.AddComponent(t);
-        _made.Add(go);
-        return go;
+        var gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        gameObject.transform.SetParent(parent, false);
+        foreach (var componentType in componentTypes)
+        {
+            gameObject.AddComponent(componentType);
+        }
+        _made.Add(gameObject);
+        return gameObject;
     }
-    protected GameObject M(string name, Transform parent, Mesh mesh, params Material[] mats)
-    {
-        var go = N(name, parent, typeof(MeshFilter), typeof(MeshRenderer));
-        go.GetComponent<MeshFilter>().sharedMesh = mesh;
-        go.GetComponent<MeshRenderer>().sharedMaterials = mats;
-        return go;
-    }
-    protected RectTransform R(string name, Transform parent, float w, float h, params Type[] types)
-    {
-        var rt = (RectTransform)N(name, parent, typeof(RectTransform)).transform;
-        rt.sizeDelta = new Vector2(w, h);
-        foreach (var t in types) rt.gameObject.AddComponent(t);
-        return rt;
-    }
-    protected static void Set(object o, string field, object v)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-            t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.SetValue(o, v);
-    }
-    protected static void Frames(int n) { for (int i = 0; i < n; i++) EngineHost.Step(0.1f); }
-    protected static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 1e-3f, expected.ToString("F4") + " != " + actual.ToString("F4")); }
 
-    // A flat grid of c x c cells on the XZ plane from o to o + (1,0,1).
-    protected static Mesh Grid(Vector3 o, int c = 1)
+    protected GameObject NewMeshObject(string name, Transform parent, Mesh mesh, params Material[] materials)
     {
-        var m = new Mesh(); int n = c + 1; var v = new Vector3[n * n]; var tri = new int[c * c * 6];
-        for (int i = 0; i < v.Length; i++) v[i] = o + new Vector3(i % n, 0, i / n) / c;
-        for (int k = 0; k < c * c; k++) { int i = k / c * n + k % c; new[] { i, i + n, i + 1, i + 1, i + n, i + n + 1 }.CopyTo(tri, k * 6); }
-        m.vertices = v; m.SetTriangles(tri, 0); return m;
+        var gameObject = NewObject(name, parent, typeof(MeshFilter), typeof(MeshRenderer));
+        gameObject.GetComponent<MeshFilter>().sharedMesh = mesh;
+        gameObject.GetComponent<MeshRenderer>().sharedMaterials = materials;
+        return gameObject;
+    }
+
+    protected RectTransform NewRectObject(string name, Transform parent, float width, float height, params Type[] componentTypes)
+    {
+        var rectTransform = (RectTransform)NewObject(name, parent, typeof(RectTransform)).transform;
+        rectTransform.sizeDelta = new Vector2(width, height);
+        foreach (var componentType in componentTypes)
+        {
+            rectTransform.gameObject.AddComponent(componentType);
+        }
+        return rectTransform;
+    }
+
+    protected static void Set(object target, string fieldName, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.SetValue(target, value);
+        }
+    }
+
+    protected static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            EngineHost.Step(0.1f);
+        }
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual)
+    {
+        Assert.True((expected - actual).magnitude < 1e-3f, expected.ToString("F4") + " != " + actual.ToString("F4"));
+    }
+
+    // A flat grid of cells x cells squares on the XZ plane from origin to origin + (1,0,1).
+    protected static Mesh GridMesh(Vector3 origin, int cells = 1)
+    {
+        int rowLength = cells + 1;
+        var vertices = new Vector3[rowLength * rowLength];
+        for (int i = 0; i < vertices.Length; i++)
+        {
+            vertices[i] = origin + new Vector3(i % rowLength, 0, i / rowLength) / cells;
+        }
+        var triangles = new int[cells * cells * 6];
+        for (int cell = 0; cell < cells * cells; cell++)
+        {
+            int corner = cell / cells * rowLength + cell % cells;
+            new[] { corner, corner + rowLength, corner + 1, corner + 1, corner + rowLength, corner + rowLength + 1 }.CopyTo(triangles, cell * 6);
+        }
+        var mesh = new Mesh();
+        mesh.vertices = vertices;
+        mesh.SetTriangles(triangles, 0);
+        return mesh;
     }
 
     public void Dispose()
     {
-        foreach (var go in _made) if (go != null) UnityEngine.Object.DestroyImmediate(go);
+        foreach (var gameObject in _made)
+        {
+            if (gameObject != null)
+            {
+                UnityEngine.Object.DestroyImmediate(gameObject);
+            }
+        }
     }
 }

@@ -20,33 +20,33 @@ public class VuforiaAndDataTests : ComponentTest
     public void MaskOutBehaviourGivesEverySlotTheMaskMaterial(int slots)
     {
         var mask = new Material(Lit);
-        var go = M("Occluder", null, new Mesh(), Enumerable.Repeat(Lit, slots).ToArray());
-        go.AddComponent<MaskOutBehaviour>().maskMaterial = mask;
-        go.SetActive(true);
+        var occluder = NewMeshObject("Occluder", null, new Mesh(), Enumerable.Repeat(Lit, slots).ToArray());
+        occluder.AddComponent<MaskOutBehaviour>().maskMaterial = mask;
+        occluder.SetActive(true);
         Frames(1);
-        Assert.Equal(Enumerable.Repeat(mask, slots), go.GetComponent<Renderer>().sharedMaterials);
+        Assert.Equal(Enumerable.Repeat(mask, slots), occluder.GetComponent<Renderer>().sharedMaterials);
     }
 
     [Fact]
     public void TurnOffBehaviourRemovesRendererAndFilter()
     {
-        var go = M("Hidden", null, new Mesh(), Lit);
-        go.AddComponent<TurnOffBehaviour>();
-        go.SetActive(true);
+        var hiddenObject = NewMeshObject("Hidden", null, new Mesh(), Lit);
+        hiddenObject.AddComponent<TurnOffBehaviour>();
+        hiddenObject.SetActive(true);
         Frames(1);
-        Assert.Equal((null, null), (go.GetComponent<MeshRenderer>(), go.GetComponent<MeshFilter>()));
+        Assert.Equal((null, null), (hiddenObject.GetComponent<MeshRenderer>(), hiddenObject.GetComponent<MeshFilter>()));
     }
 
     [Fact]
     public void TurnOffWordBehaviourRemovesRendererAndTextChild()
     {
-        var go = N("Word", null, typeof(MeshRenderer), typeof(TurnOffWordBehaviour));
-        N("Text", go.transform).SetActive(true);
-        N("Other", go.transform).SetActive(true);
-        go.SetActive(true);
+        var word = NewObject("Word", null, typeof(MeshRenderer), typeof(TurnOffWordBehaviour));
+        NewObject("Text", word.transform).SetActive(true);
+        NewObject("Other", word.transform).SetActive(true);
+        word.SetActive(true);
         Frames(1);
-        Assert.Null(go.GetComponent<MeshRenderer>());
-        Assert.Equal(new[] { "Other" }, go.transform.Cast<Transform>().Select(t => t.name));
+        Assert.Null(word.GetComponent<MeshRenderer>());
+        Assert.Equal(new[] { "Other" }, word.transform.Cast<Transform>().Select(child => child.name));
     }
 
     [Theory]
@@ -54,9 +54,9 @@ public class VuforiaAndDataTests : ComponentTest
     [InlineData(TrackableBehaviour.Status.EXTENDED_TRACKED, false)]
     public void WireframeHandlerShowsContentOnlyWhileFound(TrackableBehaviour.Status status, bool shown)
     {
-        var target = N("Target", null, typeof(ImageTargetBehaviour));
+        var target = NewObject("Target", null, typeof(ImageTargetBehaviour));
         var handler = target.AddComponent<WireframeTrackableEventHandler>();
-        var content = M("Content", target.transform, new Mesh(), Lit); // left inactive: toggled too
+        var content = NewMeshObject("Content", target.transform, new Mesh(), Lit); // left inactive: toggled too
         content.AddComponent<BoxCollider>();
         content.AddComponent<WireframeBehaviour>();
         target.SetActive(true);
@@ -70,12 +70,12 @@ public class VuforiaAndDataTests : ComponentTest
     public void FactoryAddsEachConcreteBehaviour()
     {
         var factory = new VuforiaBehaviourComponentFactory();
-        foreach (MethodInfo m in typeof(IBehaviourComponentFactory).GetMethods().Where(m => m.Name.StartsWith("Add")))
+        foreach (MethodInfo method in typeof(IBehaviourComponentFactory).GetMethods().Where(candidate => candidate.Name.StartsWith("Add")))
         {
-            var go = N("Target");
-            var c = (Component)m.Invoke(factory, new object[] { go });
-            Assert.False(c.GetType().IsAbstract);
-            Assert.Same(c, go.GetComponent(m.ReturnType));
+            var gameObject = NewObject("Target");
+            var component = (Component)method.Invoke(factory, new object[] { gameObject });
+            Assert.False(component.GetType().IsAbstract);
+            Assert.Same(component, gameObject.GetComponent(method.ReturnType));
         }
         Assert.IsType<VuforiaConfiguration>(factory.CreateVuforiaConfiguration());
     }
@@ -83,10 +83,10 @@ public class VuforiaAndDataTests : ComponentTest
     [Fact]
     public void RuntimeInitializationRegistersTheFactoryBeforeTheSceneLoads()
     {
-        var init = typeof(VuforiaBehaviourComponentFactory).Assembly.GetType("Vuforia.VuforiaRuntimeInitialization").GetMethod("InitPlatform", BindingFlags.Static | BindingFlags.NonPublic);
-        Assert.Equal(RuntimeInitializeLoadType.BeforeSceneLoad, init.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType);
+        var initPlatform = typeof(VuforiaBehaviourComponentFactory).Assembly.GetType("Vuforia.VuforiaRuntimeInitialization").GetMethod("InitPlatform", BindingFlags.Static | BindingFlags.NonPublic);
+        Assert.Equal(RuntimeInitializeLoadType.BeforeSceneLoad, initPlatform.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType);
         BehaviourComponentFactory.Instance = null;
-        init.Invoke(null, null); // as EngineHost's first scene load does
+        initPlatform.Invoke(null, null); // as EngineHost's first scene load does
         Assert.IsType<VuforiaBehaviourComponentFactory>(BehaviourComponentFactory.Instance);
     }
 
@@ -94,34 +94,39 @@ public class VuforiaAndDataTests : ComponentTest
     public void Benchmark03SpawnsItsTextObjects(int spawnType, Type textType)
     {
         var before = new HashSet<UnityEngine.Object>(UnityEngine.Object.FindObjectsOfType(textType));
-        var b = N("Bench").AddComponent<Benchmark03>();
-        b.SpawnType = spawnType; b.NumberOfNPC = 3; b.TheFont = new Font("Arial") { material = Lit };
-        b.gameObject.SetActive(true);
+        var benchmark = NewObject("Bench").AddComponent<Benchmark03>();
+        benchmark.SpawnType = spawnType;
+        benchmark.NumberOfNPC = 3;
+        benchmark.TheFont = new Font("Arial") { material = Lit };
+        benchmark.gameObject.SetActive(true);
         Frames(1);
-        var spawned = UnityEngine.Object.FindObjectsOfType(textType).Where(o => !before.Contains(o)).Cast<Component>().ToList();
-        foreach (var c in spawned) UnityEngine.Object.DestroyImmediate(c.gameObject);
+        var spawned = UnityEngine.Object.FindObjectsOfType(textType).Where(textObject => !before.Contains(textObject)).Cast<Component>().ToList();
+        foreach (var textComponent in spawned)
+        {
+            UnityEngine.Object.DestroyImmediate(textComponent.gameObject);
+        }
         Assert.Equal(3, spawned.Count);
-        Assert.All(spawned, c => Assert.Equal("@", c is TextMesh tm ? tm.text : ((TextMeshPro)c).text));
+        Assert.All(spawned, textComponent => Assert.Equal("@", textComponent is TextMesh textMesh ? textMesh.text : ((TextMeshPro)textComponent).text));
     }
 
     [Fact]
     public void AppDataAndOverridesXmlSaveAndLoadBackTheSameData()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "components-" + Guid.NewGuid().ToString("N"));
+        string directory = Path.Combine(Path.GetTempPath(), "components-" + Guid.NewGuid().ToString("N"));
         var data = new AppData();
         data.Bundles.Add(new BundleDefinition { _name = "dragon", _versionAndroid = 3 });
         var target = new TargetData { _name = "rose", _minimumAge = 13 };
         target.Augmentations.Add(new BundleInstance { _bundleName = "dragon" });
         data.Collections.Add(new CollectionData { _name = "tattoos", _version = 2, _targets = { target } });
         data.Settings.maxAugmentations = 2;
-        data.SaveXML(Path.Combine(dir, "appdata.xml"));
-        data.SaveOverridesXML(Path.Combine(dir, "overrides.xml"), new List<Override> { new Override { _overrideType = "set_active", _targetName = "wing", _delay = 1.5f, _oneTime = true } });
+        data.SaveXML(Path.Combine(directory, "appdata.xml"));
+        data.SaveOverridesXML(Path.Combine(directory, "overrides.xml"), new List<Override> { new Override { _overrideType = "set_active", _targetName = "wing", _delay = 1.5f, _oneTime = true } });
 
-        AppData back = AppData.LoadFromXML(File.ReadAllText(Path.Combine(dir, "appdata.xml")));
-        TargetData t = back.targetDict["rose"];
-        Assert.Equal((2, 2, 13, 3), (back.Settings.maxAugmentations, back.collectionDict["tattoos"]._version, t._minimumAge, ((BundleInstance)t.Augmentations[0]).bundle._versionAndroid));
-        Override o = Assert.Single(AppData.LoadOverridesXML(File.ReadAllText(Path.Combine(dir, "overrides.xml"))));
-        Assert.Equal(("set_active", "wing", 1.5f, true), (o.OverrideType, o.TargetName, o.Delay, o.OneTime));
-        Directory.Delete(dir, true);
+        AppData loadedData = AppData.LoadFromXML(File.ReadAllText(Path.Combine(directory, "appdata.xml")));
+        TargetData loadedTarget = loadedData.targetDict["rose"];
+        Assert.Equal((2, 2, 13, 3), (loadedData.Settings.maxAugmentations, loadedData.collectionDict["tattoos"]._version, loadedTarget._minimumAge, ((BundleInstance)loadedTarget.Augmentations[0]).bundle._versionAndroid));
+        Override loadedOverride = Assert.Single(AppData.LoadOverridesXML(File.ReadAllText(Path.Combine(directory, "overrides.xml"))));
+        Assert.Equal(("set_active", "wing", 1.5f, true), (loadedOverride.OverrideType, loadedOverride.TargetName, loadedOverride.Delay, loadedOverride.OneTime));
+        Directory.Delete(directory, true);
     }
 }
