@@ -32,11 +32,11 @@ namespace Start
             throw new DirectoryNotFoundException("no EvviVan.slnx above " + Directory.GetCurrentDirectory());
         }
 
-        // The phone: Android, a small screen (the GIF recorder keeps frames at half size), memory and folders.
+        // The phone: Android (PLATFORM=ios: an iPhone), a small screen (the GIF recorder keeps frames at half size), memory and folders.
         public static void Configure(string persistent, string streamingAssets = null)
         {
             string root = RepoRoot();
-            HostSettings.platform = RuntimePlatform.Android;
+            HostSettings.platform = Environment.GetEnvironmentVariable("PLATFORM") == "ios" ? RuntimePlatform.IPhonePlayer : RuntimePlatform.Android;
             HostSettings.screenWidth = 720;
             HostSettings.screenHeight = 1280;
             HostSettings.dpi = 320f;
@@ -55,7 +55,7 @@ namespace Start
             Quit = false;
             Mode = s_Message = null;
             s_Shown.Clear();
-            Console.WriteLine("[Start] Android " + HostSettings.screenWidth + "x" + HostSettings.screenHeight + ", persistent data " + HostSettings.persistentDataPath);
+            Console.WriteLine("[Start] " + HostSettings.platform + " " + HostSettings.screenWidth + "x" + HostSettings.screenHeight + ", persistent data " + HostSettings.persistentDataPath);
         }
 
         // One frame at the fixed step, paced to the clock (downloads run in real time).

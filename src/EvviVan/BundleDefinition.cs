@@ -33,11 +33,11 @@ namespace EvviVan
         [XmlIgnore]
         public int FileVersion
         {
-            // FileVersion always reads and writes the Android version, on iOS as well.
-            get { return _versionAndroid; }
+            get { return Application.platform == RuntimePlatform.IPhonePlayer ? _versionIOS : _versionAndroid; }
             set 
             {
-                if (_versionAndroid != value) { _versionAndroid = value; }
+                if (Application.platform == RuntimePlatform.IPhonePlayer) { _versionIOS = value; }
+                else if (_versionAndroid != value) { _versionAndroid = value; }
             }
         }
 

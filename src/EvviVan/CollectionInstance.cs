@@ -121,10 +121,9 @@ namespace EvviVan {
         }
 
         public void EnableCollection() {
-            // This call is a no-op when the collection is already loaded or its MinimumAge is
-            // above the user's age. A second call while the first coroutine is still loading is
-            // not blocked, because only isLoaded is checked.
-            if(_isLoaded || collection.MinimumAge > DataStore.userAge)
+            // This call is a no-op when the collection is already loaded or loading, or its
+            // MinimumAge is above the user's age.
+            if(_isLoaded || _isLoading || collection.MinimumAge > DataStore.userAge)
                 return;
 
             DebugManager.Log("[CollectionInstance] EnableCollection: " + collection.Name);

@@ -58,9 +58,7 @@ namespace EvviVan
                     }
                     catch (Exception e) 
                     {
-                        // SetError marks the request as finished, but the code carries on to the
-                        // load step below, which may then call SetResult as well.
-                        SetError("Error Writing Dataset XML: " + e);
+                        DebugManager.LogError("[DataSetRequest] Error Writing Dataset XML: " + e);
                         success = false;
                     }
 
@@ -70,7 +68,7 @@ namespace EvviVan
                     }
                     catch (Exception e) 
                     {
-                        SetError("Error Writing Dataset XML: " + e);
+                        DebugManager.LogError("[DataSetRequest] Error Writing Dataset DAT: " + e);
                         success = false;
                     }
 

@@ -87,8 +87,8 @@ namespace EvviVan
         {
             get
             {
-                // Worked out once, then cached; an override set after the first read is ignored.
-                if (_maxAugmentations == -1 && appData != null) 
+                // Worked out on each read from the current app data and prefs.
+                if (appData != null) 
                 {
                     var mem = SystemInfo.systemMemorySize;
                     var max = PlayerPrefs.GetInt ("max_augmentations", appData.Settings.maxAugmentations);
@@ -111,7 +111,7 @@ namespace EvviVan
                         _maxAugmentations = 8 * max;
                     }
                 }
-                // Before app data is set, this returns 8 and leaves the cache unset.
+                // Before app data is set, this returns 8.
                 return appData == null ? 8 : _maxAugmentations;
             }
         }
@@ -195,7 +195,7 @@ namespace EvviVan
         public static string         supportText
         {
             // The support URL fills the {0} slot in the text from settings.
-            get { return PlayerPrefs.GetString ("support_text", string.Format (appData.Settings.supportText, supportUrl)); }
+            get { return string.Format (PlayerPrefs.GetString ("support_text", appData.Settings.supportText), supportUrl); }
         }
 
         public static string         supportUrl
@@ -214,7 +214,7 @@ namespace EvviVan
 
         public static string         sampleText
         {
-            get { return PlayerPrefs.GetString ("sample_text", string.Format (appData.Settings.sampleText, Application.productName)); }
+            get { return string.Format (PlayerPrefs.GetString ("sample_text", appData.Settings.sampleText), Application.productName); }
         }
 
         public static string         sampleUrl
@@ -230,12 +230,12 @@ namespace EvviVan
         public static string         shareTitle
         {
             // Spaces are removed from the product name so it can be used as one word.
-            get { return PlayerPrefs.GetString ("share_title", string.Format (appData.Settings.shareTitle, Application.productName.Replace (" ", string.Empty))); }
+            get { return string.Format (PlayerPrefs.GetString ("share_title", appData.Settings.shareTitle), Application.productName.Replace (" ", string.Empty)); }
         }
 
         public static string         shareText
         {
-            get { return PlayerPrefs.GetString ("share_text", string.Format (appData.Settings.shareText, Application.productName.Replace (" ", string.Empty))); }
+            get { return string.Format (PlayerPrefs.GetString ("share_text", appData.Settings.shareText), Application.productName.Replace (" ", string.Empty)); }
         }
 
         public static string         startupVideoUrl
@@ -289,8 +289,6 @@ namespace EvviVan
             PlayerPrefs.SetString ("new_version_title",  appData.Settings.newVersionTitle);
             PlayerPrefs.SetString ("new_version_text",   appData.Settings.newVersionText);
             PlayerPrefs.SetString ("support_title",  appData.Settings.supportTitle);
-            // The raw format string is stored, so the supportText getter gets an unformatted value
-            // from PlayerPrefs.
             PlayerPrefs.SetString ("support_text",   appData.Settings.supportText);
             PlayerPrefs.SetString ("support_url",    appData.Settings.supportUrl);
             PlayerPrefs.SetString ("sample_title", appData.Settings.sampleTitle);

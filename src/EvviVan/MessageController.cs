@@ -43,6 +43,7 @@ namespace EvviVan
             }
             // The dialog is hidden before the callback runs, so a callback can open a new message
             // without this one then hiding it.
+            Message message = _message;
             AppManager.Instance.HideMessage();
             
             if(!string.IsNullOrEmpty(_message.yesMessage))
@@ -62,6 +63,11 @@ namespace EvviVan
             {
                 _message.yesAction();
             }
+            // The hidden message answers no more taps, unless the answer showed a new one.
+            if(_message == message)
+            {
+                _message = null;
+            }
         }
 
         public void OnClickedNo()
@@ -71,6 +77,7 @@ namespace EvviVan
                 return;
             }
 
+            Message message = _message;
             AppManager.Instance.HideMessage();
             
             if(!string.IsNullOrEmpty(_message.noMessage))
@@ -87,6 +94,10 @@ namespace EvviVan
             else if(_message.noAction != null)
             {
                 _message.noAction();
+            }
+            if(_message == message)
+            {
+                _message = null;
             }
         }
 

@@ -57,10 +57,8 @@ namespace EvviVan
             // Path.GetExtension keeps the leading dot, so "clip.mp4" yields "Video-...mp4"; a path
             // without an extension gives a file with no extension.
             string extension = System.IO.Path.GetExtension(path);
-            // The hh pattern is a 12-hour clock with no AM/PM, so saves twelve hours apart in the
-            // same second produce the same name and overwrite.
             string filename =
-                string.Format("Video-{0}{1}", DateTime.Now.ToString("yy-MM-dd-hh-mm-ss"), extension);
+                string.Format("Video-{0}{1}", DateTime.Now.ToString("yy-MM-dd-HH-mm-ss"), extension);
             // The whole video is read into memory before writing; a missing file throws here,
             // after the started callback has already fired.
             var bytes = System.IO.File.ReadAllBytes(path);
@@ -82,7 +80,7 @@ namespace EvviVan
             if (OnGallerySaveImageStarted != null) OnGallerySaveImageStarted();
 
             string filename =
-                string.Format("Screenshot-{0}.png", DateTime.Now.ToString("yy-MM-dd-hh-mm-ss"));
+                string.Format("Screenshot-{0}.png", DateTime.Now.ToString("yy-MM-dd-HH-mm-ss"));
             var bytes = texture.EncodeToPNG();
             SaveToGallery(filename, bytes);
             ShowToast(filename + " saved to gallery", 1);

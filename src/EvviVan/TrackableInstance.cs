@@ -765,7 +765,7 @@ namespace EvviVan
                     yield return null;
                 }
                 _isTrackingExtended = false;
-                extendedTrackable.StartExtendedTracking();
+                extendedTrackable.StopExtendedTracking();
 
                 if (!_isTracked)
                 {

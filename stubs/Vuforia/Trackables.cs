@@ -12,6 +12,7 @@ namespace Vuforia
     public interface ExtendedTrackable : Trackable
     {
         bool StartExtendedTracking();
+        bool StopExtendedTracking();
     }
 
     // One target of a loaded dataset (image, cylinder, multi, object or VuMark template).
@@ -31,6 +32,13 @@ namespace Vuforia
         {
             ExtendedTracking = true;
             VuforiaHost.Print("extended tracking started " + Name);
+            return true;
+        }
+
+        public bool StopExtendedTracking()
+        {
+            ExtendedTracking = false;
+            VuforiaHost.Print("extended tracking stopped " + Name);
             return true;
         }
     }

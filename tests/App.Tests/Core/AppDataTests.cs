@@ -1,5 +1,6 @@
 using System.IO;
 using EvviVan;
+using UnityEngine;
 using Xunit;
 
 namespace App.Tests.Core
@@ -9,7 +10,7 @@ namespace App.Tests.Core
     {
         const string Xml = "junk before the tag <AppData xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">" +
             "<settings server_url=\"http://h\" max_augmentations=\"2\" />" +
-            "<bundles><bundle name=\"dragon\" version_android=\"3\" /><bundle name=\"dragon\" version_android=\"9\" /><bundle name=\"rose\" /></bundles>" +
+            "<bundles><bundle name=\"dragon\" version_android=\"3\" version_ios=\"5\" /><bundle name=\"dragon\" version_android=\"9\" /><bundle name=\"rose\" /></bundles>" +
             "<templates><template name=\"fx\"><augmentation xsi:type=\"BundleInstance\" bundle_name=\"rose\" /></template></templates>" +
             "<collections><collection name=\"tattoos\" version=\"2\"><target name=\"t1\" minimum_age=\"13\">" +
             "<override override_type=\"set_player_pref_string\" property_name=\"k\" property_value=\"v\" />" +
@@ -51,6 +52,18 @@ namespace App.Tests.Core
             Assert.Equal("v", loaded.Collections[0].Targets[0].Overrides[0].PropertyValue);
             loaded.SaveXML(second);
             Assert.Equal(File.ReadAllText(first), File.ReadAllText(second));
+        }
+
+        // An iPhone reads version_ios, other platforms version_android.
+        [Fact]
+        public void BundleFileVersionFollowsThePlatform()
+        {
+            BundleDefinition dragon = AppData.LoadFromXML(Xml).Bundles[0];
+            Assert.Equal(3, dragon.FileVersion);
+            RuntimePlatform was = HostSettings.platform;
+            HostSettings.platform = RuntimePlatform.IPhonePlayer;
+            try { Assert.Equal(5, dragon.FileVersion); }
+            finally { HostSettings.platform = was; }
         }
 
         [Theory]

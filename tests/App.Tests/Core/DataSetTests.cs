@@ -78,16 +78,19 @@ namespace App.Tests.Core
             Assert.Equal("DAT", File.ReadAllText(Path.Combine(HostSettings.persistentDataPath, "QCAR", "live_sheet.dat")));
         }
 
+        // A second enable while the first load runs starts no second load.
         [Fact]
-        public void CollectionInstanceBindsItsTargetsToTheCreatedBehaviours()
+        public void CollectionInstanceLoadsOnceAndBindsItsTargetsToTheCreatedBehaviours()
         {
             Bake("cards", "ace", "king");
             var go = new GameObject("cards");
             var collection = go.AddComponent<CollectionInstance>();
             collection.Initialize(Collection("cards", 1, 1, "ace", "ghost"));
+            collection.EnableCollection();
             foreach (var t in collection.trackables) t.enabled = false;
             Assert.True(Engine.RunUntil(() => collection.isLoaded && !collection.isLoading));
             _loaded.Add(collection.dataset);
+            Assert.Single(TrackerManager.Instance.GetStateManager().GetTrackableBehaviours(), b => b.TrackableName == "ace");
             Assert.Equal("ace", collection.trackables[0].trackableBehaviour.TrackableName);
             Assert.Equal("ace", collection.trackables[0].trackableBehaviour.gameObject.name);
             Assert.Null(collection.trackables[1].trackableBehaviour);

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Reflection;
 using EvviVan;
 using UnityEngine;
 using Xunit;
@@ -23,14 +22,7 @@ namespace App.Tests.Core
         {
             HostSettings.systemMemorySize = _memory;
             DataStore.appData = null;
-            ResetAugmentationCache();
             CultureInfo.CurrentCulture = _culture;
-        }
-
-        // maxAugmentations is worked out once per run; each case needs a fresh start.
-        static void ResetAugmentationCache()
-        {
-            typeof(DataStore).GetField("_maxAugmentations", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
         }
 
         [Theory]
@@ -61,13 +53,36 @@ namespace App.Tests.Core
         [InlineData(1536, 2, 8)]
         public void MaxAugmentationsScalesWithMemory(int memory, int pref, int expected)
         {
-            ResetAugmentationCache();
             Assert.Equal(8, DataStore.maxAugmentations);
             HostSettings.systemMemorySize = memory;
             if (pref >= 0) PlayerPrefs.SetInt("max_augmentations", pref);
             DataStore.appData = new AppData();
             DataStore.appData.Settings.maxAugmentations = 3;
             Assert.Equal(expected, DataStore.maxAugmentations);
+        }
+
+        // Each read follows the current app data and prefs (new mode or reset, an override's pref).
+        [Fact]
+        public void MaxAugmentationsFollowsNewAppDataAndPrefs()
+        {
+            HostSettings.systemMemorySize = 1536;
+            DataStore.appData = new AppData();
+            Assert.Equal(16, DataStore.maxAugmentations);
+            DataStore.appData = new AppData();
+            DataStore.appData.Settings.maxAugmentations = 1;
+            Assert.Equal(4, DataStore.maxAugmentations);
+            PlayerPrefs.SetInt("max_augmentations", 2);
+            Assert.Equal(8, DataStore.maxAugmentations);
+        }
+
+        // The texts are saved as format strings; the getters fill in what they read.
+        [Fact]
+        public void SavedTextsAreFormatted()
+        {
+            DataStore.appData = new AppData();
+            foreach (string key in new[] { "support_text", "sample_text", "share_title", "share_text" }) PlayerPrefs.SetString(key, key + " {0}");
+            Assert.Equal("support_text http://www.XXXXXXXXX.com|sample_text EvviVan|share_title EvviVan|share_text EvviVan",
+                string.Join("|", DataStore.supportText, DataStore.sampleText, DataStore.shareTitle, DataStore.shareText));
         }
     }
 }

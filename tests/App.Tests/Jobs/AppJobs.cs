@@ -60,6 +60,11 @@ namespace App.Tests.Jobs
                 Assert.True(app.RunUntil(() => Mode == "BirthDate", 300));
                 Assert.True(app.RunUntil(() => Pass(app) == "Main", 300));
                 Assert.Equal("TESTING MODE", Go("Canvas/Main/DevMode/Text").GetComponent<Text>().text);
+                // The dismissed message answers no later touch: the menu stays open.
+                app.Command("tap Canvas/Main/MenuButton");
+                app.Command("touch");
+                Assert.Equal("Menu", Mode);
+                app.Command("back");
                 app.Command("tap Canvas/Main/DevMode/Public");
                 Assert.True(app.RunUntil(() => Mode == "Startup", 30));
                 Assert.True(app.RunUntil(() => Pass(app) == "Main", 900));
@@ -208,6 +213,7 @@ namespace App.Tests.Jobs
                 Assert.Equal("False False True False False", string.Join(" ", new[] { Msg.description.gameObject, Msg.horizontalDivider, Msg.yesButton, Msg.noButton, Msg.verticalDivider }.Select(g => g.activeSelf)));
                 app.Command("tap Canvas/Message/Buttons/Yes");
                 Assert.Equal("Get Support", Msg.title.text);
+                Assert.Equal("Learn more at " + app.Server.Url + "support.html.", Msg.description.text);
                 app.Command("tap Canvas/Message/Buttons/Yes");
                 Assert.Equal(app.Server.Url + "support.html", Application.lastOpenedURL);
                 Assert.True(app.RunUntil(() => Pass(app) == "Main", 600));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using EvviVan;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,16 +34,18 @@ namespace App.Tests.Jobs
             }
         }
 
-        // A newer version the server cannot give (missing, or a broken XML) falls back to the baked dataset.
+        // A newer version the server cannot give (missing, or a broken XML) or that cannot be written ("") falls back to the baked dataset.
         [Theory]
         [InlineData("stickers", null)]
         [InlineData("tattoos", "<QCARConfig><Tracking>")]
+        [InlineData("tattoos", "")]
         public void A3_DatasetTheServerCannotGiveFallsBackToBaked(string collection, string servedXml)
         {
             using (var app = new AppHarness((h, baked) =>
             {
                 h.Server.Put("dev/appdata.xml", Served(h).Replace("Stickers\" version=\"1", "Stickers\" version=\"2"));
-                if (servedXml != null) h.Server.Put("dev/datasets/" + collection + ".xml", servedXml);
+                if (servedXml == "") Directory.CreateDirectory(Path.Combine(h.Persistent, "QCAR", collection + ".dat"));
+                else if (servedXml != null) h.Server.Put("dev/datasets/" + collection + ".xml", servedXml);
             }))
             {
                 Assert.True(C(collection).isLoaded);
@@ -100,25 +101,19 @@ namespace App.Tests.Jobs
         [Fact]
         public void A4_PoolEvictsOldestBeyondMaxAugmentations()
         {
-            FieldInfo max = typeof(DataStore).GetField("_maxAugmentations", BindingFlags.NonPublic | BindingFlags.Static);
             using (var app = new AppHarness((h, baked) =>
             {
                 HostSettings.systemMemorySize = 256;
-                max.SetValue(null, -1);
                 h.Server.Put("dev/appdata.xml", Served(h).Replace("<override override_type=\"set_grace_period\"", "<override override_type=\"set_player_pref_int\" execution_time=\"on_unloaded\" property_name=\"unloaded\" property_value=\"1\" /><override override_type=\"set_grace_period\""));
             }))
             {
-                try
-                {
-                    Assert.Equal(1, DataStore.maxAugmentations);
-                    app.Command("target dragon found");
-                    Assert.True(app.RunUntil(() => Shown("dragon", "dragon_model"), 600));
-                    app.Command("target rose found");
-                    Assert.True(app.RunUntil(() => Shown("rose", "rose_model") && T("dragon").transform.Find("dragon") == null, 600));
-                    Assert.Equal(1, PlayerPrefs.GetInt("unloaded"));
-                    Assert.True(T("rose").isEnabled);
-                }
-                finally { max.SetValue(null, -1); }
+                Assert.Equal(1, DataStore.maxAugmentations);
+                app.Command("target dragon found");
+                Assert.True(app.RunUntil(() => Shown("dragon", "dragon_model"), 600));
+                app.Command("target rose found");
+                Assert.True(app.RunUntil(() => Shown("rose", "rose_model") && T("dragon").transform.Find("dragon") == null, 600));
+                Assert.Equal(1, PlayerPrefs.GetInt("unloaded"));
+                Assert.True(T("rose").isEnabled);
             }
         }
 
