@@ -463,26 +463,11 @@ namespace EvviVan
                 newSubmeshIndices.Clear();
                 for (int j = 0; j < submesh.Count; j += 3)
                 {
-                    var i1 = submesh[j];
-                    var i2 = submesh[j + 1];
-                    var i3 = submesh[j + 2];
                     // Each corner is resolved to the vertex it was collapsed into. A triangle is
                     // dropped once two of its corners meet.
-                    while (s_ReplacedVertexIndices.ContainsKey(i1))
-                    {
-                        i1 = s_ReplacedVertexIndices[i1];
-                    }
-
-                    while (s_ReplacedVertexIndices.ContainsKey(i2))
-                    {
-                        i2 = s_ReplacedVertexIndices[i2];
-                    }
-
-                    while (s_ReplacedVertexIndices.ContainsKey(i3))
-                    {
-                        i3 = s_ReplacedVertexIndices[i3];
-                    }
-
+                    var i1 = SurvivingVertex(submesh[j]);
+                    var i2 = SurvivingVertex(submesh[j + 1]);
+                    var i3 = SurvivingVertex(submesh[j + 2]);
                     if (i1 == i2 || i2 == i3 || i1 == i3)
                     {
                         // triangle has collapsed, skip.
@@ -1243,6 +1228,19 @@ namespace EvviVan
             }
 
             currVert.costIsDirty = false;
+        }
+
+        /// <summary>
+        /// Follows the replacement chain from a vertex to the one it finally collapsed into.
+        /// </summary>
+        private static int SurvivingVertex(int vertexIndex)
+        {
+            while (s_ReplacedVertexIndices.ContainsKey(vertexIndex))
+            {
+                vertexIndex = s_ReplacedVertexIndices[vertexIndex];
+            }
+
+            return vertexIndex;
         }
 
         private void CheckReplacement(int vertexIndex, int replacementIndex = -1)
