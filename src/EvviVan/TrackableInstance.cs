@@ -455,6 +455,7 @@ namespace EvviVan
                         return;
                     }
                 }
+                _isTrackingExtended = false;
                 StartCoroutine(OnTrackingFound());
             }
             else if (extendTracking > 0f && trackableBehaviour.Trackable != null && trackableBehaviour.Trackable is ExtendedTrackable)
@@ -760,15 +761,15 @@ namespace EvviVan
                 float startTime = Time.time;
                 // Waits until tracking returns or the time runs out. If it stays lost, this falls
                 // through to OnTrackingLost.
-                while (Time.time - startTime < duration && !_isTracked)
+                while (Time.time - startTime < duration && _isTrackingExtended)
                 {
                     yield return null;
                 }
-                _isTrackingExtended = false;
                 extendedTrackable.StopExtendedTracking();
 
-                if (!_isTracked)
+                if (_isTrackingExtended)
                 {
+                    _isTrackingExtended = false;
                     yield return OnTrackingLost();
                 }
 			}

@@ -4,6 +4,7 @@ using System.Linq;
 using EvviVan;
 using UnityEngine;
 using UnityEngine.UI;
+using Vuforia;
 using Xunit;
 
 namespace App.Tests.Jobs
@@ -74,6 +75,32 @@ namespace App.Tests.Jobs
                 app.Command("target dragon lost");
                 Assert.True(app.RunUntil(() => !Shown("dragon", "dragon_model"), 60));
                 Assert.Equal("lost", PlayerPrefs.GetString("combo"));
+            }
+        }
+
+        // With extended tracking (0.5 s), a target found again within it stays shown and is not lost; one that stays away is lost when it ends, then hidden after its grace.
+        [Fact]
+        public void A4_ExtendedTrackingKeepsRefoundTargetElseLosesItWhenItEnds()
+        {
+            using (var app = new AppHarness((h, baked) => h.Server.Put("dev/appdata.xml", Served(h).Replace("<override override_type=\"set_grace_period\"", "<override override_type=\"set_extend_tracking\" execution_time=\"on_startup\" property_value=\"0.5\" /><override override_type=\"set_grace_period\""))))
+            {
+                Trackable trackable = T("dragon").trackableBehaviour.Trackable;
+                Func<bool> extending = () => (bool)trackable.GetType().GetProperty("ExtendedTracking").GetValue(trackable);
+                app.Command("target dragon found");
+                Assert.True(app.RunUntil(() => Shown("dragon", "dragon_model"), 600));
+                app.Command("target dragon lost");
+                Assert.True(extending());
+                app.Command("target dragon found");
+                Assert.False(extending());
+                app.Command("wait 2");
+                Assert.True(Shown("dragon", "dragon_model"));
+                Assert.False(PlayerPrefs.HasKey("dragon_state"));
+                app.Command("target dragon lost");
+                app.Command("wait 0.3");
+                Assert.True(extending() && !PlayerPrefs.HasKey("dragon_state"));
+                Assert.True(app.RunUntil(() => PlayerPrefs.HasKey("dragon_state"), 30));
+                Assert.False(extending());
+                Assert.True(app.RunUntil(() => !Shown("dragon", "dragon_model"), 120));
             }
         }
 
