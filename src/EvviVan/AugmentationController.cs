@@ -53,21 +53,21 @@ namespace EvviVan
 			if (audioSources != null) {
 				for(int emitterIndex = 0; emitterIndex < audioSources.Length; emitterIndex++) {
 					if(audioSources[emitterIndex].clip != null)
-						_clipDictionary.Add(audioSources[emitterIndex].clip.name.ToLower().Trim(), audioSources[emitterIndex]);
+						_clipDictionary[audioSources[emitterIndex].clip.name.ToLower().Trim()] = audioSources[emitterIndex];
 				}
 			}
 			
 			ParticleSystem[] particleSystems = this.GetComponentsInChildren<ParticleSystem>();
 			if (particleSystems != null) {
 				for(int emitterIndex = 0; emitterIndex < particleSystems.Length; emitterIndex++) {
-					_emitterDictionary.Add(particleSystems[emitterIndex].name.ToLower(), particleSystems[emitterIndex]);
+					_emitterDictionary[particleSystems[emitterIndex].name.ToLower()] = particleSystems[emitterIndex];
 				}
 			}
 
 			IVideoPlayer[] players = GetComponentsInChildren<IVideoPlayer>();
 			if (players != null) {
 				for (int i = 0; i < players.Length; i++) {
-					_videoDictionary.Add(players[i].VideoPath.ToLower(), players[i]);
+					_videoDictionary[players[i].VideoPath.ToLower()] = players[i];
 				}
 			}
 		}
@@ -177,7 +177,7 @@ namespace EvviVan
 			if(_videoDictionary.ContainsKey(key))
 			{
 				IVideoPlayer source = _videoDictionary[key];
-				if(!source.IsPlaying) {
+				if(source.IsPlaying) {
 					source.StopVideo();
 				}
 				source.PlayVideo();
@@ -289,7 +289,7 @@ namespace EvviVan
 
 			float lerpRate = Trackable.lerpRate;
 			
-			float.TryParse(jsonString, out lerpRate);
+			if (!float.TryParse(jsonString, out lerpRate)) { lerpRate = Trackable.lerpRate; }
 
 			SetLerpRate(lerpRate);
 		}
@@ -311,7 +311,7 @@ namespace EvviVan
 
 			float extendTracking = Trackable.extendTracking;
 
-			float.TryParse(jsonString, out extendTracking);
+			if (!float.TryParse(jsonString, out extendTracking)) { extendTracking = Trackable.extendTracking; }
 
 			SetExtendedTracking(extendTracking);
 		}
@@ -333,7 +333,7 @@ namespace EvviVan
 
 			float gracePeriod = Trackable.gracePeriod;
 
-			float.TryParse(jsonString, out gracePeriod);
+			if (!float.TryParse(jsonString, out gracePeriod)) { gracePeriod = Trackable.gracePeriod; }
 
 			SetGracePeriod(gracePeriod);
 		}
@@ -351,7 +351,7 @@ namespace EvviVan
 		{
 			float shadowDistance = QualitySettings.shadowDistance;
 			
-			float.TryParse(jsonString, out shadowDistance);
+			if (!float.TryParse(jsonString, out shadowDistance)) { shadowDistance = QualitySettings.shadowDistance; }
 			
 			SetShadowDistance(shadowDistance);
 		}
@@ -407,7 +407,7 @@ namespace EvviVan
 		public void SetPlayerPrefFloat(string key, string floatValue)
 		{
 			float currentValue = PlayerPrefs.GetFloat(key, 0f);
-			float.TryParse(floatValue, out currentValue);
+			if (!float.TryParse(floatValue, out currentValue)) { currentValue = PlayerPrefs.GetFloat(key, 0f); }
 
 			PlayerPrefs.SetFloat(key, currentValue);
 		}
@@ -426,7 +426,7 @@ namespace EvviVan
 		public void SetPlayerPrefInt(string key, string intValue)
 		{
 			int currentValue = PlayerPrefs.GetInt (key, 0);
-			int.TryParse (intValue, out currentValue);
+			if (!int.TryParse (intValue, out currentValue)) { currentValue = PlayerPrefs.GetInt (key, 0); }
 			
 			PlayerPrefs.SetInt (key, currentValue);
 		}
@@ -458,7 +458,7 @@ namespace EvviVan
 
 			if (mat != null && mat.HasProperty(propertyName)) {
 				int currentValue = mat.GetInt(propertyName);
-				int.TryParse(intValue, out currentValue);
+				if (!int.TryParse(intValue, out currentValue)) { currentValue = mat.GetInt(propertyName); }
 				
 				mat.SetInt(propertyName, currentValue);
 			}
@@ -481,7 +481,7 @@ namespace EvviVan
 
 			if (mat != null && mat.HasProperty(propertyName)) {
 				float currentValue = mat.GetFloat(propertyName);
-				float.TryParse(floatValue, out currentValue);
+				if (!float.TryParse(floatValue, out currentValue)) { currentValue = mat.GetFloat(propertyName); }
 				
 				mat.SetFloat(propertyName, currentValue);
 			}
@@ -604,7 +604,7 @@ namespace EvviVan
 				yield break;
 			}
 
-			Sprite sprite = Sprite.Create(request.result.texture, new Rect(0.0f, 0.0f, 100f, 100f), new Vector2(0.5f, 0.5f));
+			Sprite sprite = Sprite.Create(request.result.texture, new Rect(0.0f, 0.0f, request.result.texture.width, request.result.texture.height), new Vector2(0.5f, 0.5f));
 			
 			targetImage.sprite = sprite;
 
@@ -956,7 +956,7 @@ namespace EvviVan
 			
 			// Find the parameter as an index (faster) or by name
 			int parameterIndex = -1;
-			int.TryParse(parameterName, out parameterIndex);
+			if (!int.TryParse(parameterName, out parameterIndex)) { parameterIndex = -1; }
 			
 			for(int i = 0; i < targetAmim.parameters.Length; i++) {
 				
@@ -988,7 +988,7 @@ namespace EvviVan
 						break;
 					case AnimatorControllerParameterType.Trigger:
 					{
-						targetAmim.SetTrigger(parameterName);
+						targetAmim.SetTrigger(param.nameHash);
 					}
 						break;
 					default:
@@ -1294,11 +1294,11 @@ namespace EvviVan
 
 			// Add Manditory Query Parameters if exist.
 			if (!string.IsNullOrEmpty(attribute1)) {
-				path += "?1=" + attribute1;
+				path += "?1=" + WWW.EscapeURL(attribute1);
 			}
 
 			if (!string.IsNullOrEmpty(attribute2)) {
-				path += "&2=" + attribute2;
+				path += (string.IsNullOrEmpty(attribute1) ? "?2=" : "&2=") + WWW.EscapeURL(attribute2);
 			}
 
 			WWWRequest request = new WWWRequest(path, false, 0f, false, true);
@@ -1366,7 +1366,7 @@ namespace EvviVan
 			{
 				// Face camera (zeroing out the Y axis), Tied to Local Client 0,0,0
 				Vector3 toCam = Camera.main.transform.position - Trackable.trackableTransform.position;
-				Vector3 localToCam = Trackable.trackableTransform.worldToLocalMatrix.MultiplyPoint3x4(toCam);
+				Vector3 localToCam = Trackable.trackableTransform.worldToLocalMatrix.MultiplyVector(toCam);
 				localToCam.y = 0.0f;
 				localToCam = localToCam.normalized;
 				Quaternion rotation = Quaternion.LookRotation(-localToCam, Vector3.up);

@@ -56,7 +56,7 @@ namespace EvviVan
                 CameraDevice.Instance.Stop();
 
             if (OnCameraEnabled != null)
-                OnCameraEnabled(ON);
+                OnCameraEnabled(IsCameraEnabled);
         }
 
         public void SwitchFlashTorch(bool ON)

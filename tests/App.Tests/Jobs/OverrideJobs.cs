@@ -39,7 +39,8 @@ namespace App.Tests.Jobs
             mat.SetTexture("_MainTex", null);
             box.GetComponent<Renderer>().sharedMaterial = mat;
             box.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] {
-                new AnimatorControllerParameter { name = "open", type = AnimatorControllerParameterType.Bool } } };
+                new AnimatorControllerParameter { name = "open", type = AnimatorControllerParameterType.Bool },
+                new AnimatorControllerParameter { name = "lid", type = AnimatorControllerParameterType.Bool } } };
             box.GetComponent<AudioSource>().clip = AudioClip.Create("hum", 10, 1, 44100, false);
             var fsm = box.GetComponent<PlayMakerFSM>();
             fsm.FsmVariables.GetFsmVector3("aim");
@@ -67,8 +68,9 @@ namespace App.Tests.Jobs
                 R("set_material_color", "Skin", "_Color", "#FF0000", (g, t) => Mat(g).GetColor("_Color") == Color.red),
                 R("set_material_texture", "Skin", "_MainTex", "targets/tattoos/dragon_scaled.jpg", (g, t) => Mat(g).GetTexture("_MainTex") != null),
                 R("set_animator_parameter", "Box", "open", "true", (g, t) => C<Animator>(g).GetBool("open")),
+                R("set_animator_parameter", "Box", "lid", "true", (g, t) => C<Animator>(g).GetBool("lid") && !C<Animator>(g).GetBool("open")),
                 R("set_ui_text", "Box", "", "Hello", (g, t) => C<Text>(g).text == "Hello"),
-                R("set_ui_image", "Box", "", "targets/tattoos/dragon_scaled.jpg", (g, t) => C<Image>(g).sprite != null),
+                R("set_ui_image", "Box", "", "targets/tattoos/dragon_scaled.jpg", (g, t) => C<Image>(g).sprite?.rect.size == new Vector2(16, 16)), // the whole 16x16 image
                 R("set_media_sound", "Box", "hum", "media/roar.wav", (g, t) => C<AudioSource>(g).clip.name == "roar"),
                 R("set_media_video", "Box/Screen", "", "clip.mp4", (g, t) => ((IVideoPlayer)g.GetComponentInChildren<SceneVideoPlayer>()).VideoPath == "clip.mp4"),
                 R("send_message", "Collection: tattoos/Target: rose", "SetLerpRate", "7", (g, t) => t.lerpRate == 7f),
@@ -115,6 +117,41 @@ namespace App.Tests.Jobs
             ti.DisableTrackable();
             UnityEngine.Object.Destroy(content);
             _app.RunUntil(() => !ti.isEnabled && AppManager.Instance.CenteredTrackable == null, 100);
+        }
+
+        // face_camera_2d turns the content about the target's up axis towards the camera (here 45 degrees).
+        [Fact]
+        public void FaceCamera2dTurnsTowardsTheCamera()
+        {
+            TrackableInstance ti = AppManager.Instance.GetTrackableInstance("rose");
+            Transform cam = Camera.main.transform, tracked = ti.trackableTransform;
+            var pose = new GameObject("pose");
+            pose.transform.position = new Vector3(10f, 0f, 0f);
+            cam.position = new Vector3(0f, 0f, -10f);
+            ti.trackableTransform = pose.transform;
+            GameObject content = Content();
+            content.transform.SetParent(ti.transform, false);
+            var oride = new Override { OverrideType = "set_orientation", TargetName = "Box", PropertyName = "face_camera_2d", PropertyValue = "false" };
+            ti.ApplyOverrides(new List<Override> { oride }, content);
+            Assert.True(_app.RunUntil(() => oride.isApplied, 60));
+            Assert.Equal(45f, B(content).localEulerAngles.y, 2);
+            cam.position = Vector3.zero;
+            ti.trackableTransform = tracked;
+            UnityEngine.Object.Destroy(content);
+            UnityEngine.Object.Destroy(pose);
+        }
+
+        // Content whose two sound sources share a clip is still cached whole: its particle system answers.
+        [Fact]
+        public void ControllerCachesContentWhoseSourcesShareAClip()
+        {
+            GameObject content = Content();
+            content.transform.Find("Spot").gameObject.AddComponent<AudioSource>().clip = C<AudioSource>(content).clip;
+            var sparks = new GameObject("Sparks", typeof(ParticleSystem));
+            sparks.transform.SetParent(content.transform, false);
+            content.AddComponent<AugmentationController>().EmitOff("sparks");
+            Assert.False(sparks.GetComponent<ParticleSystem>().emission.enabled);
+            UnityEngine.Object.Destroy(content);
         }
 
         // delay waits its seconds before the change; a one_time override applied twice acts once.
