@@ -49,8 +49,9 @@ namespace EvviVan
         {
             get
             {
-                // The cache is rebuilt only when the count differs, so renaming an entry or
-                // swapping one for another leaves stale lookups until the sizes change.
+                // The cache is rebuilt when the list is replaced or the count differs, so renaming
+                // an entry or swapping one for another in place leaves stale lookups until the
+                // sizes change.
                 if (_bundleDict == null || _bundleDict.Count != _bundles.Count)
                 {
                     _bundleDict = new Dictionary<string, BundleDefinition>();
@@ -169,12 +170,12 @@ namespace EvviVan
         public Message Message { get { return _popupMessage; } set { if(_popupMessage!=value) _popupMessage = value; } }
 
         [XmlIgnore]
-        public List<BundleDefinition> Bundles { get { return _bundles; } set { if(_bundles!=value) _bundles = value; } }
+        public List<BundleDefinition> Bundles { get { return _bundles; } set { if(_bundles!=value) { _bundles = value; _bundleDict = null; } } }
         [XmlIgnore]
-        public List<TemplateDefinition> Templates { get { return _templates; } set { if(_templates!=value) _templates = value; } }
+        public List<TemplateDefinition> Templates { get { return _templates; } set { if(_templates!=value) { _templates = value; _templateDict = null; } } }
         
         [XmlIgnore]
-        public List<CollectionData> Collections { get { return _collections; } set { if(_collections!=value) _collections = value; } }
+        public List<CollectionData> Collections { get { return _collections; } set { if(_collections!=value) { _collections = value; _collectionDict = null; _targetDict = null; _referenceDict = null; } } }
 
         /// <summary>
         /// Load App Data from xml text
@@ -275,10 +276,10 @@ namespace EvviVan
             }
             
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(AppData));
-            // FileMode.Create truncates an existing file; the stream is closed after the writer so
-            // all output gets flushed first.
+            // FileMode.Create truncates an existing file; the writer flushes and then closes the
+            // stream when disposed, also when serializing throws.
             FileStream fileStream = new FileStream(path, FileMode.Create);
-            XmlWriterSettings settings = new XmlWriterSettings() { IndentChars = "\t", Indent = true };
+            XmlWriterSettings settings = new XmlWriterSettings() { IndentChars = "\t", Indent = true, CloseOutput = true };
 
             using (XmlWriter writer = XmlWriter.Create(fileStream, settings))
             {

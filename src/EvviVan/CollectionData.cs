@@ -63,9 +63,9 @@ namespace EvviVan
             {
                 // A value equal to the internal name is never stored, so the pretty name stays
                 // unset and keeps following the name.
-                if (_prettyName != value && value != _name)
+                if (_prettyName != value)
                 {
-                    _prettyName = value;
+                    _prettyName = value != _name ? value : null;
                 }
             }
         }

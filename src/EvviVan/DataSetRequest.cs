@@ -114,7 +114,7 @@ namespace EvviVan
                 }
                 else 
                 {
-                    
+                    objectTracker.DestroyDataSet(dataSet, false);
                     SetError("[DataSetRequest] Failed to load dataset: " + _collection.Name);
                 }
             }

@@ -269,12 +269,16 @@ namespace EvviVan
         }
 
         /// <summary>
-        /// Overwrites all saved values with the new settings; this runs before the settings null
-        /// check, so null settings throw here.
+        /// Overwrites all saved values with the new settings; app data without settings keeps the
+        /// saved values.
         /// </summary>
         public static void           InitializeAppData (AppData appData)
         {
             DataStore.appData = appData;
+            if (appData.Settings == null) 
+            {
+                return;
+            }
             PlayerPrefs.SetInt ("max_requests",     15);
             PlayerPrefs.SetString ("min_app_version", appData.Settings.minAppVersion);
             PlayerPrefs.SetString ("server_url",      appData.Settings.serverUrl);

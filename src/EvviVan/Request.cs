@@ -153,7 +153,7 @@ namespace EvviVan
             {
                 _onComplete(this);
             }
-            else if (_onFailed != null) 
+            else if (!_succeeded && _onFailed != null) 
             {
                 _onFailed(this);
             }

@@ -51,9 +51,9 @@ namespace EvviVan
             get { return string.IsNullOrEmpty (_prettyName) ? _name : _prettyName; }
             set
             {
-                if (_prettyName != value && value != _name)
+                if (_prettyName != value)
                 {
-                    _prettyName = value;
+                    _prettyName = value != _name ? value : null;
                 }
             }
         }

@@ -43,8 +43,9 @@ namespace EvviVan
             SetText(text1, item.collection.PrettyName);
             SetText(text2, item.collection.Description);
 
-            // isOn is set before the new listener is attached, so this assignment never calls
-            // EnableCollection or DisableCollection for this item.
+            // A reused element's old listener is removed and isOn set before the new listener is
+            // attached, so this assignment calls EnableCollection or DisableCollection for no item.
+            toggle1.onValueChanged.RemoveAllListeners();
             toggle1.isOn = item.isLoaded;
             toggle2.isOn = item.isLoaded;
 

@@ -84,5 +84,16 @@ namespace App.Tests.Core
             Assert.Equal("support_text http://www.XXXXXXXXX.com|sample_text EvviVan|share_title EvviVan|share_text EvviVan",
                 string.Join("|", DataStore.supportText, DataStore.sampleText, DataStore.shareTitle, DataStore.shareText));
         }
+
+        // App data without settings is taken, and the saved values stay.
+        [Fact]
+        public void AppDataWithoutSettingsKeepsTheSavedValues()
+        {
+            PlayerPrefs.SetString("min_app_version", "2.0");
+            AppData data = new AppData { Settings = null };
+            DataStore.InitializeAppData(data);
+            Assert.Same(data, DataStore.appData);
+            Assert.Equal("2.0", PlayerPrefs.GetString("min_app_version"));
+        }
     }
 }

@@ -46,6 +46,18 @@ namespace App.Tests.Core
                 Assert.Equal("hello", http ? ((HttpRequest)request).result.response.Text : ((WWWRequest)request).result.text);
         }
 
+        // A success with only a failure callback registered calls no callback.
+        [Fact]
+        public void SuccessDoesNotCallTheFailureCallback()
+        {
+            IRequest request = Make(true, _server.Url + "ok.txt", 0f);
+            bool failed = false;
+            request.RegisterCallbacks(null, r => failed = true);
+            Assert.True(Engine.RunUntil(() => request.isDone));
+            Assert.True(request.succeeded);
+            Assert.False(failed);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

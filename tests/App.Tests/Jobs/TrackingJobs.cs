@@ -187,6 +187,10 @@ namespace App.Tests.Jobs
                 Assert.True(app.RunUntil(() => list.Find("tattoos/Mask/Targets/rose/Image").GetComponent<RawImage>().texture != null, 90));
                 app.Command("tap Canvas/Menu/Holodex/Collections/tattoos/Mask/Targets/rose/Button");
                 Assert.True(app.RunUntil(() => Start.App.Mode == "Main" && Shown("rose", "rose_model") && T("rose").isCentered, 600));
+                // A reused element: showing the unloaded posters on the tattoos element leaves tattoos loaded.
+                list.Find("tattoos").GetComponent<UIElement>().SetCollection(C("posters"));
+                Assert.True(C("tattoos").isLoaded);
+                Assert.False(list.Find("tattoos/Toggle").GetComponent<Toggle>().isOn);
             }
         }
     }
