@@ -333,6 +333,7 @@ namespace EvviVan
 					// StopVideo proceeds here because _isLoading was just set, so a failed open
 					// still raises the stopped events.
 					StopVideo();
+					_isLoading = false;
 				}
 			}
 		}
@@ -379,7 +380,7 @@ namespace EvviVan
 		{
 			DebugManager.Log("[AVP_VideoPlayer] Attempting to Stop Video: _isPlaying: " + _isPlaying + " _isLoading: " + _isLoading);
 
-			if (!_isPlaying && !_isLoading)
+			if (!_isPlaying && !_isPaused && !_isLoading)
 			{
 				return;
 			}
@@ -389,7 +390,7 @@ namespace EvviVan
 			_isPaused = false;
 
 
-			if (MediaPlayer.Control.IsPlaying())
+			if (MediaPlayer.Control.IsPlaying() || MediaPlayer.Control.IsPaused())
 			{
 				MediaPlayer.Control.Stop();
 			}
@@ -593,10 +594,16 @@ namespace EvviVan
 					
 				case MediaPlayerEvent.EventType.ReadyToPlay:
 					
-				// Both readiness events share this handling; the !_isPlaying check keeps the
-				// second one from re-raising ready or restarting playback.
+				// Both readiness events share this handling; only the first one after LoadVideo
+				// still finds _isLoading set, so the second neither re-raises ready nor restarts
+				// playback.
 				case MediaPlayerEvent.EventType.FirstFrameReady:
 					
+					if (!_isLoading)
+					{
+						break;
+					}
+
 					_isLoading = false;
 					_isReady = true;
 					

@@ -170,6 +170,8 @@ namespace EvviVan
 				DestroyImmediate(other);
 			}
 
+			_graphic = null;
+
 			if (_graphic == null)
 			{
 				_graphic = _surfaceGO.GetComponent<RawImage>();
@@ -359,7 +361,6 @@ namespace EvviVan
 				if (_camera == null)
 				{
 					Debug.LogWarning("You are trying to create recorder with NO Camera!");
-					return;
 				}
 			}
 			
@@ -405,6 +406,12 @@ namespace EvviVan
 			_totalFrames = _frames.Length;
 			_lastIndex = _totalFrames - 1;
 
+			// A playback that ended on the last frame starts over from the first.
+			if (_index >= _lastIndex)
+			{
+				SetIndex(0);
+			}
+
 			// Without looping the loop exits on reaching the last frame; with looping it wraps to
 			// 0 and continues until stopped.
 			while (_isPlaying && (_index < _lastIndex || _loop))
@@ -427,8 +434,8 @@ namespace EvviVan
 		{
 			_index = index;
 			// Normalised position; frame 5 of 11 frames (last index 10) gives 0.5. A single frame
-			// divides by zero.
-			_seek = _index / (float)_lastIndex;
+			// stays at 0.
+			_seek = _lastIndex > 0 ? _index / (float)_lastIndex : 0f;
 			_startTime = Time.realtimeSinceStartup;
 			
 			if (_graphic != null && _frames != null && _index < _frames.Length)

@@ -169,9 +169,13 @@ namespace EvviVan
         response = _videoCapturer.BeginRecordingSession( _lastVideoName, width, height, 30f, audioSettings, iVidCapPro.CaptureFramerateLock.NativeGroup ); 
       }
 
-      // A failed start clears the flag, yet the loop still runs for at least 12 frames and the
-      // started callback still fires.
-      if (response != iVidCapPro.SessionStatusCode.Ok) _bRecording = false;
+      // A session that fails to begin is reported as failed and never ended.
+      if (response != iVidCapPro.SessionStatusCode.Ok)
+      {
+        _bRecording = false;
+        if(OnRecordingFailed != null) OnRecordingFailed();
+        yield break;
+      }
 
       if(OnRecordingStarted != null) OnRecordingStarted();
 
@@ -221,9 +225,9 @@ namespace EvviVan
 
         if (!_didComplete && OnRecordingFailed != null) OnRecordingFailed();
       } else {
-        // Discarded clips and editor runs report completion at once, even though no file may exist
-        // at that path.
-        HandleSessionComplete();
+        // Discarded clips and editor runs save no file, so they report completion at once without
+        // a path.
+        if(OnRecordingStopped != null) OnRecordingStopped(null, _lastVideoLength);
       }
     }
   }

@@ -304,7 +304,7 @@ namespace EvviVan
                         // Only PNG and JPEG files are kept; matching ignores case.
                         if (extensions.Contains(Path.GetExtension(imageLocation).ToLower()))
                         {
-                            string pathURL = "file:///" + imageLocation;
+                            string pathURL = "file://" + imageLocation;
                             imagePaths.Add(pathURL);
                         }
 

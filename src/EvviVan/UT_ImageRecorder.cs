@@ -36,8 +36,8 @@ namespace EvviVan
             if (_camera == null)
                 _camera = Camera.main;
 
-            // The coroutine stops if this component is disabled midway, which would leave
-            // IsRecordingImage stuck at true.
+            // The coroutine stops if this component is disabled midway; OnDisable then clears
+            // IsRecordingImage.
             StartCoroutine(TakeScreenShotCoroutine());
         }
 
@@ -59,6 +59,7 @@ namespace EvviVan
         {
             // Unassign the last screen shot
             _lastPhoto = null;
+            IsRecordingImage = false;
         }
 
         private IEnumerator TakeScreenShotCoroutine()

@@ -133,13 +133,14 @@ namespace EvviVan
     {
       // A null surface falls back to this object, so the checks below always have a target.
       _surfaceGO = (value != null ? value : gameObject);
+      _rawImage = null;
 
       // Attempt to set a RawImage Canvas UI
       if(_surfaceGO.GetComponentInParent<Canvas>()) {
         // attempt to find one if it exists within the canvas
         if(_rawImage == null) {
-          // Existing components are reused, so calling this again with a different surface keeps
-          // the earlier RawImage or renderer.
+          // The RawImage is looked up on the current surface each time; an existing renderer is
+          // reused, so calling this again with a different mesh surface keeps the earlier one.
           _rawImage = _surfaceGO.GetComponentInChildren<RawImage>(true);
         }
         // no luck, add one to the object
@@ -186,24 +187,23 @@ namespace EvviVan
       // as a change and reloads.
       _videoFileName = videoPath;
 
-      // The old player is unsubscribed and destroyed so its callbacks cannot reach this component
-      // once the new one is attached.
+      // The old player is unsubscribed and destroyed at once, so the lookup below cannot find it
+      // again and its callbacks cannot reach this component once the new one is attached.
       if (_mediaPlayer != null)
       {
         _mediaPlayer.loopPointReached -= LoopPointReached;
         _mediaPlayer.errorReceived -= ErrorReceived;
         _mediaPlayer.prepareCompleted -= PrepareCompleted;
 
-        Destroy(_mediaPlayer);
+        DestroyImmediate(_mediaPlayer);
         _mediaPlayer = null;
       }
 
       if (_rawImage != null)
       {
-        // The RawImage reference is dropped, so the PrepareCompleted overload that takes a source
-        // skips setting up a render texture until SetSurfaceGO is called again.
+        // The old frame is cleared; the PrepareCompleted overload that takes a source gives the
+        // RawImage the new player's render texture.
         _rawImage.texture = null;
-        _rawImage = null;
       }
 
       // After the destroy above this reads a fresh player, so the calls here create it before the
@@ -232,8 +232,8 @@ namespace EvviVan
     }
     public void PlayVideo()
     {
-      // Checks the local flags only; the player's own prepared state is checked again before Play
-      // is actually called.
+      // Checks the local flags only; a player that was stopped is no longer prepared, and Play
+      // prepares it again.
       if (!_isReady || _isPlaying || _isLoading) 
         return;
 
@@ -242,9 +242,8 @@ namespace EvviVan
       _isPlaying = true;
       _isPaused = false;
 
-      if (IsReady) MediaPlayer.Play();
+      MediaPlayer.Play();
 
-      // Fires even if the player is not prepared, since the local flags have already been set.
       if (OnPlaybackStarted != null) OnPlaybackStarted();
     }
     public void StopVideo()

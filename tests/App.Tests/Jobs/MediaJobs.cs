@@ -46,6 +46,11 @@ namespace App.Tests.Jobs
             Assert.True(app.RunUntil(() => Mode == "Review", 60));
         }
 
+        class UtPlayer : UT_VideoPlayer { }
+        class IvcRecorder : IVC_VideoRecorder { }
+
+        static string Intro { get { return "file://" + Path.Combine(Start.App.RepoRoot(), "src", "StreamingAssets", "intro.mp4"); } }
+
         static string Output(Action a)
         {
             var was = Console.Out;
@@ -204,6 +209,97 @@ namespace App.Tests.Jobs
                 Assert.False(App.mp4Player.IsPlaying);
                 Assert.Equal("Main", Mode);
             }
+        }
+
+        // Rule: stopping a paused video stops it (stopped event, no longer paused).
+        [Fact]
+        public void PausedVideoStops()
+        {
+            EngineHost.LoadScene(() => { });
+            var player = new GameObject("video").AddComponent<SceneVideoPlayer>();
+            bool stopped = false;
+            player.OnPlaybackStopped += () => stopped = true;
+            player.AutoPlay = true;
+            player.LoadVideo(Intro);
+            Assert.True(Engine.RunUntil(() => player.IsPlaying, 30));
+            player.PauseVideo();
+            player.StopVideo();
+            bool paused = player.IsPaused;
+            EngineHost.LoadScene(() => { });
+            Assert.True(stopped);
+            Assert.False(paused);
+        }
+
+        // Rules: the GIF player needs no camera, shows the recording on the surface set last, and plays again from the
+        // first frame after a playback without looping reached the last.
+        [Fact]
+        public void GifPlayerShowsOnLatestSurfaceAndReplaysAfterTheEnd()
+        {
+            EngineHost.LoadScene(() => { });
+            var recorder = new SA.GIF.Recorder(new GameObject("camera", typeof(Camera)).GetComponent<Camera>());
+            recorder.Setup(false, 8, 8, 15, 1f, 0, 100);
+            recorder.Record();
+            Engine.RunUntil(() => false, 8);
+            recorder.Stop();
+            var frames = recorder.Frames;
+            GameObject first = new GameObject("first", typeof(RectTransform)), second = new GameObject("second", typeof(RectTransform));
+            var player = new GameObject("gif").AddComponent<GifPlayer>();
+            player.SurfaceGO = first;
+            player.SurfaceGO = second;
+            player.LoadVideo("file:///x/lastVideo.gif");
+            player.PlayVideo();
+            var surface = second.GetComponent<RawImage>();
+            Assert.True(Engine.RunUntil(() => !player.IsPlaying, 60));
+            Assert.Same(frames[frames.Length - 1], surface.texture);
+            Assert.Null(first.GetComponent<RawImage>().texture);
+            player.PlayVideo();
+            bool playing = player.IsPlaying;
+            EngineHost.LoadScene(() => { });
+            Assert.True(playing);
+            Assert.Same(frames[0], surface.texture);
+        }
+
+        // Rules: a Unity video player under a canvas shows its video in the RawImage of the surface set last after a
+        // reload, plays, and plays again after a stop.
+        [Fact]
+        public void UnityVideoPlayerShowsReloadedVideoAndPlaysAgainAfterStop()
+        {
+            EngineHost.LoadScene(() => { });
+            Transform canvas = new GameObject("canvas", typeof(Canvas)).transform;
+            GameObject go = new GameObject("video", typeof(RectTransform)), surface = new GameObject("surface", typeof(RectTransform));
+            go.transform.SetParent(canvas, false);
+            surface.transform.SetParent(canvas, false);
+            var player = go.AddComponent<UtPlayer>();
+            player.SurfaceGO = surface;
+            player.LoadVideo(Intro);
+            EngineHost.Step(1 / 30f);
+            var shown = surface.GetComponent<RawImage>().texture;
+            Assert.NotNull(shown);
+            Assert.Same(go.GetComponent<UnityEngine.Video.VideoPlayer>().targetTexture, shown);
+            player.PlayVideo();
+            Assert.True(player.IsPlaying);
+            player.StopVideo();
+            player.PlayVideo();
+            bool playing = player.IsPlaying;
+            EngineHost.LoadScene(() => { });
+            Assert.True(playing);
+        }
+
+        // Rule: an iVidCapPro recording under the minimum length is discarded and reported without a path.
+        [Fact]
+        public void DiscardedIvcRecordingIsReportedWithoutAPath()
+        {
+            EngineHost.LoadScene(() => { });
+            new GameObject("camera", typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
+            var recorder = new GameObject("recorder").AddComponent<IvcRecorder>();
+            string path = "none";
+            recorder.OnRecordingStopped += (url, length) => path = url;
+            EngineHost.Step(1 / 30f);
+            recorder.StartRecording();
+            recorder.StopRecording();
+            Engine.RunUntil(() => path != "none", 60);
+            EngineHost.LoadScene(() => { });
+            Assert.Null(path);
         }
 
         // Rule: a shared recording's type follows its extension (gif in any case, anything else mp4).
