@@ -364,8 +364,8 @@ namespace EvviVan
 				}
 			}
 			
-			// Each enable creates a fresh recorder, so frames from an earlier recorder are not
-			// available to LoadVideo.
+			// Each enable creates a fresh recorder; its frames are those of the last recording
+			// that any recorder finished, which LoadVideo plays.
 			_recorder = new SA.GIF.Recorder(null);
 
 			_isPlaying = false;
