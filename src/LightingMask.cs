@@ -19,7 +19,7 @@ public class LightingMask : MonoBehaviour {
         for (int i = 0; i < _maskedGOs.Length; i++)
         {
             // When all four slots are taken, nothing is changed and _maskedIndex stays -1.
-            if (_maskedGOs[i] == null || _maskedGOs[i] == this)
+            if (_maskedGOs[i] == null || _maskedGOs[i] == gameObject)
             {
                 _maskedIndex = i;
                 _maskedGOs[i] = gameObject;

@@ -71,8 +71,11 @@ public class MeshTools : MonoBehaviour
     //Combines renderers and destroy's outdated GameObjects
     void Awake()
     {
+        // The combined objects are added after the original children, so only those first
+        // children are destroyed.
+        int childCount = transform.childCount;
         if (combineOnAwake) CombineChildren();
-        if (destroyChildrenOnAwake) DestroyChildren();
+        if (destroyChildrenOnAwake) DestroyChildrenRecursive(transform, childCount);
     }
 
     //Combine renderers/meshes
@@ -130,7 +133,7 @@ public class MeshTools : MonoBehaviour
         if (m_Vbo == null || m_Vbo.vertexCount + mesh.vertexCount > 32768)
         {
             // The buffer count makes names unique, such as "Root : 0" and "Root : 1".
-            m_Vbo = new VertexBuffer(name + " : " + m_Vbos.Count, transform, true, true, false);
+            m_Vbo = new VertexBuffer(name + " : " + m_Vbos.Count, transform, generateSecondaryUVs, optimizeMesh, recalculateNormals);
             m_Vbos.Add(m_Vbo);
         }
 
@@ -168,20 +171,20 @@ public class MeshTools : MonoBehaviour
     //Destroy children of object attached
     public void DestroyChildren()
     {
-        DestroyChildrenRecursive(transform);
+        DestroyChildrenRecursive(transform, transform.childCount);
     }
 
     //Destroy children (recursive)
-    private void DestroyChildrenRecursive(Transform trans)
+    private void DestroyChildrenRecursive(Transform trans, int childCount)
     {
         // Children are collected first and destroyed afterwards. DestroyImmediate removes them at
         // once and would shift the child indices mid-loop. Recursion destroys the deepest objects
         // first.
         List<GameObject> objects = new List<GameObject>();
-        for (int i = 0; i < trans.childCount; i++)
+        for (int i = 0; i < childCount; i++)
         {
             Transform child = trans.GetChild(i);
-            DestroyChildrenRecursive(child);
+            DestroyChildrenRecursive(child, child.childCount);
             objects.Add(child.gameObject);
         }
 
@@ -293,6 +296,9 @@ public class MeshTools : MonoBehaviour
             Vector2[] uv1s = subMesh.uv;
             Vector2[] uv2s = subMesh.uv2;
             Color32[] colors = subMesh.colors32;
+            // Normals take the inverse transpose, which keeps them perpendicular to the surface
+            // under non-uniform scale.
+            Matrix4x4 normalMatrix = subMatrix.inverse.transpose;
             for (int i = 0; i < vertices.Length; i++)
             {
                 // Positions take the translation. Normals and tangents go through MultiplyVector,
@@ -300,7 +306,7 @@ public class MeshTools : MonoBehaviour
                 m_Vertices.Add(subMatrix.MultiplyPoint3x4(vertices[i]));
                 // Every list gets one entry per vertex, a default where the source mesh has none,
                 // so the lists stay in step with m_Vertices.
-                m_Normals.Add(i < normals.Length ? subMatrix.MultiplyVector(normals[i]) : Vector3.zero);
+                m_Normals.Add(i < normals.Length ? normalMatrix.MultiplyVector(normals[i]).normalized : Vector3.zero);
                 Vector4 tangent = i < tangents.Length ? tangents[i] : Vector4.zero;
                 Vector3 direction = subMatrix.MultiplyVector(tangent);
                 m_Tangents.Add(new Vector4(direction.x, direction.y, direction.z, tangent.w));

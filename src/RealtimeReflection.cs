@@ -14,7 +14,7 @@ public class RealtimeReflection : MonoBehaviour {
         probe           = GetComponent<ReflectionProbe>();
         probeTransform  = GetComponent<Transform>();
         // Camera.main is read only once, so a later main camera is not followed.
-        cameraTransform = Camera.main.transform;
+        cameraTransform = Camera.main != null ? Camera.main.transform : null;
 
         // Without all four references, this script never renders the probe.
         if (probe != null && probeTransform != null && cameraTransform != null && reflectionPlaneTransform != null) {

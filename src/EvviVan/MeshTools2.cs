@@ -109,11 +109,13 @@ namespace EvviVan
         private void Awake()
         {
             // With ExecuteInEditMode this also runs in the editor. The combine step comes first
-            // because it reads the children.
+            // because it reads the children. The combined objects are added after the original
+            // children, so only those first children are destroyed.
+            int childCount = transform.childCount;
             if (combineOnAwake)
                 ComputeMesh();
             if (destroyChildrenOnAwake)
-                DestroyChildren();
+                DestroyChildrenRecursive(transform, childCount);
         }
 
         /// <summary>
@@ -226,19 +228,19 @@ namespace EvviVan
         /// </summary>
         public void DestroyChildren()
         {
-            DestroyChildrenRecursive(transform);
+            DestroyChildrenRecursive(transform, transform.childCount);
         }
 
         /// <summary>
         /// Destroy children (recursive)
         /// </summary>
-        private void DestroyChildrenRecursive(Transform trans)
+        private void DestroyChildrenRecursive(Transform trans, int childCount)
         {
             List<GameObject> objects = new List<GameObject>();
-            for (int i = 0; i < trans.childCount; i++)
+            for (int i = 0; i < childCount; i++)
             {
                 Transform child = trans.GetChild(i);
-                DestroyChildrenRecursive(child);
+                DestroyChildrenRecursive(child, child.childCount);
                 objects.Add(child.gameObject);
             }
 

@@ -14,7 +14,7 @@ namespace EvviVan
     public class VertexBuffer : IDisposable
     {
         private string m_Name;
-        private Mesh m_Mesh = new Mesh();
+        private Mesh m_Mesh;
         private Bounds m_Bounds = new Bounds();
         private bool m_BoundsInitialized;
 
@@ -193,9 +193,9 @@ namespace EvviVan
 
 
         /// <summary>
-        /// Returns every pooled list, including each submesh list, to its pool and drops the
-        /// references. Later calls that touch the lists will fail, apart from mesh and materials,
-        /// which rebuild themselves.
+        /// Returns every pooled list, including each submesh list, to its pool, destroys the mesh
+        /// and drops the references. Later calls that touch the lists will fail, apart from mesh
+        /// and materials, which rebuild themselves.
         /// </summary>
         public void Dispose()
         {
@@ -209,6 +209,7 @@ namespace EvviVan
             }
 
             ListPool<List<int>>.Release(m_Submeshes);
+            UnityEngine.Object.DestroyImmediate(m_Mesh);
             m_Mesh = null;
             m_Materials = null;
             m_Vertices = null;
@@ -255,6 +256,9 @@ namespace EvviVan
 
             // translate local vertex data to new mesh local space;
             Matrix4x4 localToLocal = m_Root.worldToLocalMatrix * trans.localToWorldMatrix;
+            // Normals take the inverse transpose, which keeps them perpendicular to the surface
+            // under non-uniform scale.
+            Matrix4x4 normalToLocal = localToLocal.inverse.transpose;
             // The new vertices are appended after the existing ones, so this part's indices must
             // be shifted by the old count. For example, with 120 vertices already present, local
             // index 5 becomes 125.
@@ -288,7 +292,7 @@ namespace EvviVan
                 // keep the VertexData defaults.
                 if (vIndex < norms.Length)
                 {
-                    vert.normal = localToLocal.MultiplyVector(norms[vIndex]);
+                    vert.normal = normalToLocal.MultiplyVector(norms[vIndex]).normalized;
                 }
 
                 if (vIndex < tangs.Length)
@@ -416,13 +420,13 @@ namespace EvviVan
             }
 
             bool belowThreshold = true;
-            while (belowThreshold)
+            while (belowThreshold && !isEmpty())
             {
-                // getMin throws once the heap is empty, so the loop relies on some vertex
-                // exceeding threshold before every vertex has been collapsed.
+                // getMin throws on an empty heap, so the loop ends there. A vertex without a
+                // replacement left (index -1, infinite cost) ends it whatever the threshold.
                 var vertexIndex = getMin();
                 VertexData vert = s_Vertices[vertexIndex];
-                if (vert.replacementCost <= threshold)
+                if (vert.replacementIndex != -1 && vert.replacementCost <= threshold)
                 {
                     deleteMin();
                 }
@@ -1057,17 +1061,9 @@ namespace EvviVan
             VertexData minVertex = s_Vertices[minIndex];
             var replacementIndex = minVertex.replacementIndex;
             s_ReplacedVertexIndices.Add(minIndex, minVertex.replacementIndex);
-
-            // Every corner of the removed vertex's triangles gets a stale cost. Those costs are
-            // recomputed the next time the heap compares them.
-            for (int triangles = 0; triangles < minVertex.triangles.Count; triangles++)
-            {
-                // The triangles list holds the offset of a triangle's first index in its submesh
-                // list, so +1 and +2 reach the other two corners.
-                s_Vertices[s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles]]].SetDirty();
-                s_Vertices[s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 1]].SetDirty();
-                s_Vertices[s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 2]].SetDirty();
-            }
+            // The replacement takes over the removed vertex's triangles, so its later costs count
+            // them too.
+            s_Vertices[replacementIndex].triangles.AddRange(minVertex.triangles);
 
             // This is the standard heap removal: the last slot moves to the root, the array
             // shrinks by one, and the new root sinks into place.
@@ -1080,29 +1076,29 @@ namespace EvviVan
                 bubbleDown(0);
             }
 
-            // find lesser replacement index
-            int lesserIndex = minIndex - 1;
-            for (; s_ReplacedVertexIndices.ContainsKey(lesserIndex) && lesserIndex > 0; lesserIndex--)
+            // Every surviving corner of the removed vertex's triangles now has a stale cost. Each
+            // is marked dirty and re-sorted in turn, so the heap recomputes and places it before
+            // the next one is touched.
+            for (int triangles = 0; triangles < minVertex.triangles.Count; triangles++)
             {
+                // The triangles list holds the offset of a triangle's first index in its submesh
+                // list, so +1 and +2 reach the other two corners.
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles]]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 1]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 2]));
             }
+        }
 
-            var lesserSortedIndex = s_SortedCost.IndexOf(lesserIndex);
-            if (lesserIndex > 0)
+        /// <summary>
+        /// Marks a vertex dirty and moves it to its place in the heap for its new cost.
+        /// </summary>
+        private void Resort(int vertexIndex)
+        {
+            s_Vertices[vertexIndex].SetDirty();
+            var sortedIndex = s_SortedCost.IndexOf(vertexIndex);
+            if (sortedIndex >= 0)
             {
-                bubbleDown(bubbleUp(lesserSortedIndex));
-            }
-
-            // find greater replacement index
-            int greaterIndex = minIndex + 1;
-            for (; s_ReplacedVertexIndices.ContainsKey(greaterIndex) && greaterIndex < s_Vertices.Count - 1;
-                greaterIndex++)
-            {
-            }
-
-            var greaterSortedIndex = s_SortedCost.IndexOf(greaterIndex);
-            if (greaterIndex < s_Vertices.Count - 1)
-            {
-                bubbleDown(bubbleUp(greaterSortedIndex));
+                bubbleDown(bubbleUp(sortedIndex));
             }
         }
 
@@ -1273,7 +1269,7 @@ namespace EvviVan
 
         /// <summary>
         /// Sums the areas of the vertex's triangles after resolving collapses. When a replacement
-        /// is given, the first corner that equals the vertex is moved to it.
+        /// is given, every corner that equals the vertex is moved to it.
         /// </summary>
         private float GetCost(int vertexIndex, int replacementIndex = -1)
         {
@@ -1308,11 +1304,11 @@ namespace EvviVan
                     {
                         i0 = replacementIndex;
                     }
-                    else if (i1 == vertexIndex)
+                    if (i1 == vertexIndex)
                     {
                         i1 = replacementIndex;
                     }
-                    else
+                    if (i2 == vertexIndex)
                     {
                         i2 = replacementIndex;
                     }

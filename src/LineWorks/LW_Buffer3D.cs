@@ -102,13 +102,6 @@ namespace LineWorks
             // and, for colliders, the path list are emptied before anything is rebuilt.
             Clear();
 
-            int dirty = -1;
-            // These writes change the ids on the objects passed in, not on copies, and they happen
-            // before the key is formed from them.
-            canvas.id = dirty;
-            style.id = dirty;
-            graphic.id = dirty;
-
             this.graphic = graphic;
             this.style = style;
             this.canvas = canvas;

@@ -87,13 +87,13 @@ namespace UnityEngine.UI
                 rectTransform = GetComponent<RectTransform>();
 
             // The "on" sizes come from the layout element when it takes part in layout, otherwise
-            // from the current rect; these become the open sizes for good, so Init must run while
-            // the panel is at full size.
+            // from the current sizeDelta that they are written back to; these become the open
+            // sizes for good, so Init must run while the panel is at full size.
             useLayoutElement    = layoutElement != null && !layoutElement.ignoreLayout;
-            _internalMinWidth   = useLayoutElement ? layoutElement.minWidth : rectTransform.rect.width;
-            _internalMinHeight  = useLayoutElement ? layoutElement.minHeight : rectTransform.rect.height;
-            _internalPreferredWidth = useLayoutElement ? layoutElement.preferredWidth : rectTransform.rect.width;
-            _internalPreferredHeight = useLayoutElement ? layoutElement.preferredHeight : rectTransform.rect.height;
+            _internalMinWidth   = useLayoutElement ? layoutElement.minWidth : rectTransform.sizeDelta.x;
+            _internalMinHeight  = useLayoutElement ? layoutElement.minHeight : rectTransform.sizeDelta.y;
+            _internalPreferredWidth = useLayoutElement ? layoutElement.preferredWidth : rectTransform.sizeDelta.x;
+            _internalPreferredHeight = useLayoutElement ? layoutElement.preferredHeight : rectTransform.sizeDelta.y;
             _internalAlpha      = 1f;
             _internalScale      = rectTransform.localScale;
             

@@ -11,11 +11,8 @@ namespace UnityEngine.UI
     {
         [SerializeField]
         private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        /// <summary>
-        /// This is static and not serialized, so one distance is shared by every Shadow3D, and the
-        /// setter changes all of them.
-        /// </summary>
-        private static Vector3 m_EffectDistance = new Vector3(0f, 0f, 0.006f);
+        [SerializeField]
+        private Vector3 m_EffectDistance = new Vector3(0f, 0f, 0.006f);
         [SerializeField]
         private bool m_UseGraphicAlpha = true;
 

@@ -121,6 +121,16 @@ namespace UnityEngine
             }
         }
 
+        public Matrix4x4 transpose
+        {
+            get
+            {
+                Matrix4x4 r = new Matrix4x4();
+                for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[j, i] = this[i, j];
+                return r;
+            }
+        }
+
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b) =>
             a.GetColumn(0) == b.GetColumn(0) && a.GetColumn(1) == b.GetColumn(1) && a.GetColumn(2) == b.GetColumn(2) && a.GetColumn(3) == b.GetColumn(3);
         public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !(a == b);

@@ -88,6 +88,19 @@ public class MeshToolTests : ComponentTest
         Assert.Equal(2, root.transform.Cast<Transform>().Count(child => child.name == "Root : 0"));
     }
 
+    [Fact]
+    public void MeshToolsOnAwakeKeepsTheCombinedObjectAndRecalculatesNormals()
+    {
+        var root = Root<MeshTools>("Root", new[] { Vector3.zero, Vector3.right * 2 }, 1, tools =>
+        {
+            tools.combineOnAwake = true;
+            tools.destroyChildrenOnAwake = true;
+            tools.recalculateNormals = true;
+        });
+        Assert.Equal(new[] { "Root : 0" }, root.transform.Cast<Transform>().Select(child => child.name));
+        Near(Vector3.up, MeshOf(root, "Root : 0").normals[0]); // the grids have no normals of their own
+    }
+
     static readonly Vector3[] Quadrants = { new Vector3(-3, 0, -3), new Vector3(2, 0, -3), new Vector3(-3, 0, 2), new Vector3(2, 0, 2) };
 
     static List<int> Pieces(GameObject root)
@@ -121,6 +134,19 @@ public class MeshToolTests : ComponentTest
     }
 
     [Fact]
+    public void MeshTools2OnAwakeDestroysOnlyTheOriginalChildren()
+    {
+        var root = Root<MeshTools2>("Parts", Quadrants, 2, tools =>
+        {
+            tools.combineOnAwake = true;
+            tools.destroyChildrenOnAwake = true;
+            tools.minimumDivisionLevels = 1;
+        });
+        Assert.Equal(new[] { 9, 9, 9, 9 }, Pieces(root));
+        Assert.Equal(4, root.transform.childCount);
+    }
+
+    [Fact]
     public void MeshTools2WithoutCombineChildrenMakesOneObjectOfItsOwnMesh()
     {
         var root = NewMeshObject("Single", null, ShadedGridMesh(2), Lit);
@@ -136,8 +162,9 @@ public class MeshToolTests : ComponentTest
     }
 
     [Theory]
-    [InlineData(0f, 7, 6, 0.75f, 1f)] // only area-preserving collapses: the outline and most of the surface survive
-    [InlineData(1f, 1, 0, 0f, 0f)]    // every collapse is cheap enough: one vertex is left
+    [InlineData(0f, 10, 10, 1f, 1f)]                   // only area-preserving collapses: the outline and the whole surface survive
+    [InlineData(1f, 1, 0, 0f, 0f)]                     // every collapse is cheap enough: one vertex is left
+    [InlineData(float.PositiveInfinity, 1, 0, 0f, 0f)] // the last vertex has nothing to collapse into
     public void MeshTools2SimplifiesUpToTheThreshold(float threshold, int vertices, int triangles, float area, float size)
     {
         var root = Root<MeshTools2>("Grid", new[] { Vector3.zero }, 4, tools =>
@@ -166,6 +193,14 @@ public class MeshToolTests : ComponentTest
         Assert.True(progress[0] >= 0.5f && progress.SequenceEqual(progress.OrderBy(value => value)) && progress[^1] <= 1f, string.Join(" ", progress));
     }
 
+    [Fact]
+    public void VertexBufferSimplifiesAnEmptyBuffer()
+    {
+        var buffer = new VertexBuffer("Empty", NewObject("Root").transform);
+        MeshTools2.StartEditorCoroutine(buffer.Simplify(0));
+        Assert.Equal(0, buffer.vertexCount);
+    }
+
     static readonly Vector3[] Square = { new Vector3(0, 0), new Vector3(1, 0), new Vector3(1, 1), new Vector3(0, 1) };
     static readonly Vector3[] Triangle = { new Vector3(2, 0), new Vector3(3, 0), new Vector3(2.5f, 1) };
     static LW_Group Shapes(params Vector3[][] shapes)
@@ -190,6 +225,19 @@ public class MeshToolTests : ComponentTest
         Assert.Equal((7, new Vector2(15, 2)), (all.Length, all[6]));
         Assert.Equal(new[] { new Vector2(14, 0), new Vector2(16, 0), new Vector2(15, 2) }, buffer.GetPath(1, matrix));
         Assert.Empty(buffer.GetPath(2, matrix));
+    }
+
+    [Fact]
+    public void ColliderBufferKeysOnTheIdsOfItsGraphicStyleAndCanvas()
+    {
+        var (square, style, canvas) = (Shapes(Square), new LW_Collider(), new LW_Canvas());
+        int squareId = square.id;
+        var first = new LW_ColliderBuffer();
+        first.Rebuild(square, style, canvas, true);
+        var second = new LW_ColliderBuffer();
+        second.Rebuild(Shapes(Triangle), style, canvas, true);
+        Assert.Equal((squareId, LW_Buffer.GetCacheKey(squareId, style.id, canvas.id)), (square.id, first.id));
+        Assert.NotEqual(first.id, second.id);
     }
 
     [Fact]

@@ -96,6 +96,24 @@ public class UIControlTests : ComponentTest
         Assert.Equal(on, State());
     }
 
+    [Fact]
+    public void PanelControllerStretchedAcrossItsParentKeepsItsWidth()
+    {
+        var list = NewRectObject("List", null, 300, 200);
+        var rectTransform = NewRectObject("Panel", list, 0, 100); // anchored along the top edge, as wide as the list
+        Set(rectTransform, "m_AnchorMin", new Vector2(0, 1));
+        Set(rectTransform, "m_AnchorMax", Vector2.one);
+        var panel = rectTransform.gameObject.AddComponent<PanelController>();
+        list.gameObject.SetActive(true);
+        rectTransform.gameObject.SetActive(true);
+        panel.EnablePanel(false);
+        Frames(6);
+        Assert.Equal(new Vector2(300, 0), rectTransform.rect.size);
+        panel.EnablePanel(true);
+        Frames(6);
+        Assert.Equal(new Vector2(300, 100), rectTransform.rect.size);
+    }
+
     [Theory]
     [InlineData(ScaleMode.StretchToFill, 100, 100)]
     [InlineData(ScaleMode.ScaleToFit, 100, 50)]
