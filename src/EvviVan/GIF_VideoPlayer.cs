@@ -170,12 +170,7 @@ namespace EvviVan
 				DestroyImmediate(other);
 			}
 
-			_graphic = null;
-
-			if (_graphic == null)
-			{
-				_graphic = _surfaceGO.GetComponent<RawImage>();
-			}
+			_graphic = _surfaceGO.GetComponent<RawImage>();
 			
 			if (_graphic == null)
 			{
