@@ -10,7 +10,7 @@ using Xunit;
 
 namespace App.Tests.Jobs
 {
-    // Jobs A8-A12 (photo, GIF recording, save to gallery, share, fullscreen video) from the start.
+    // Photo, GIF recording, save to gallery, share and fullscreen video, from the start.
     [Collection("Engine")]
     public class MediaJobs
     {
@@ -61,7 +61,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A8_PhotoTapShowsWatermarkAndOpensReviewWithThumbnails()
+        public void PhotoTapShowsWatermarkAndOpensReviewWithThumbnails()
         {
             using (var app = Open())
             {
@@ -79,7 +79,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A9_HeldRecordButtonWritesAnimatedGifThatReviewLoops()
+        public void HeldRecordButtonWritesAnimatedGifThatReviewLoops()
         {
             using (var app = Open())
             {
@@ -103,7 +103,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A10_SaveWritesPngIntoPicturesAndDisablesSaveUntilNextCapture()
+        public void SaveWritesPngIntoPicturesAndDisablesSaveUntilNextCapture()
         {
             using (var app = Open())
             {
@@ -125,7 +125,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A11_ShareSendsPhotoThroughAndroidIntentWithAppDataTexts()
+        public void ShareSendsPhotoThroughAndroidIntentWithAppDataTexts()
         {
             using (var app = Open())
             {
@@ -138,7 +138,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A12_StartupVideoShowsSkipTextAndTouchSkipsIt()
+        public void StartupVideoShowsSkipTextAndTouchSkipsIt()
         {
             using (var app = new AppHarness(null, false))
             {
