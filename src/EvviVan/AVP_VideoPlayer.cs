@@ -175,7 +175,7 @@ namespace EvviVan
 		{
 			get
 			{
-				if (_mediaPlayer == null && _mediaPlayer == null)
+				if (_mediaPlayer == null)
 				{
 					_mediaPlayer = gameObject.GetComponentInChildren<MediaPlayer>();
 
