@@ -96,15 +96,13 @@ namespace EvviVan
         // The player is created lazily on first access, so reading any state property can find or
         // add a VideoPlayer component.
         if(_mediaPlayer == null) {
+          _mediaPlayer = gameObject.GetComponentInChildren<VideoPlayer>();// find a VideoPlayer, when first accessing the media player
           if(_mediaPlayer == null) {
-            _mediaPlayer = gameObject.GetComponentInChildren<VideoPlayer>();// find a VideoPlayer, when first accessing the media player
-            if(_mediaPlayer == null) {
-              _mediaPlayer = gameObject.AddComponent<VideoPlayer>();// if we also didn't find a VideoPlayer, create one.
-            }
-            // make sure our auto values are set properly
-            _mediaPlayer.playOnAwake = _autoPlay;
-            _mediaPlayer.isLooping = _loop;
+            _mediaPlayer = gameObject.AddComponent<VideoPlayer>();// if we also didn't find a VideoPlayer, create one.
           }
+          // make sure our auto values are set properly
+          _mediaPlayer.playOnAwake = _autoPlay;
+          _mediaPlayer.isLooping = _loop;
         }
         return _mediaPlayer;
       }
