@@ -201,7 +201,6 @@ namespace EvviVan
 					// a replacement set here is not subscribed by this class.
 					_mediaPlayer.CloseVideo();
 					_mediaPlayer.Events.RemoveAllListeners();
-					_mediaPlayer = null;
 					_mediaPlayer = value;
 					
 					if (_graphic != null)

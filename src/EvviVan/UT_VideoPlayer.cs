@@ -109,7 +109,6 @@ namespace EvviVan
       set {
         if(_mediaPlayer != value) {
           // Swapping the player does not unsubscribe events from the old one.
-          _mediaPlayer = null;
           _mediaPlayer = value;
         }
       }
