@@ -28,7 +28,7 @@ namespace EvviVan
         /// <summary>
         /// Takes the video location as a string, alongside the settable VideoPath.
         /// </summary>
-        void LoadVideo(string lastVideoUrl);
+        void LoadVideo(string videoPath);
         void PlayVideo();
         void StopVideo();
         void PauseVideo();
