@@ -388,7 +388,7 @@ namespace EvviVan
 		private float _startTime;
 		
 		private int _index;
-		private float _diff;
+		private float _secondsPerFrame;
 		private int _totalFrames;
 		private int _lastIndex;
 		
@@ -397,7 +397,7 @@ namespace EvviVan
 		private System.Collections.IEnumerator PlaybackCoroutine()
 		{
 			// Seconds per frame; at 10 FPS a frame advances every 0.1 s of real time.
-			_diff = 1f / _recorder.FPS;
+			_secondsPerFrame = 1f / _recorder.FPS;
 			_totalFrames = _frames.Length;
 			_lastIndex = _totalFrames - 1;
 
@@ -411,7 +411,7 @@ namespace EvviVan
 			// 0 and continues until stopped.
 			while (_isPlaying && (_index < _lastIndex || _loop))
 			{
-				if (!_isPaused && (Time.realtimeSinceStartup - _startTime) >= _diff)
+				if (!_isPaused && (Time.realtimeSinceStartup - _startTime) >= _secondsPerFrame)
 				{
 					SetIndex(_index >= _lastIndex ? 0 : _index + 1);
 				}
