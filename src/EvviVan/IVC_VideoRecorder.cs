@@ -135,7 +135,7 @@ namespace EvviVan
       {
         if (width > height)
         {
-            float aspect = (float)width / (float)height;
+            float aspect = (float)width / height;
             DebugManager.Log("IVC Record - Landscape aspect:" + aspect);
             // Above 1.4:1 is treated as widescreen and uses 16:9 (1280x720); otherwise 4:3
             // (1024x768).
@@ -152,7 +152,7 @@ namespace EvviVan
         }
         else
         {
-            float aspect = (float)height / (float)width;
+            float aspect = (float)height / width;
             DebugManager.Log("IVC Record - Portrait aspect:" + aspect);
             if (aspect > 1.4f)
             {
