@@ -199,12 +199,12 @@ namespace EvviVan
 
       if(OnRecordingProgress != null) OnRecordingProgress(0);
 
-      int sessionCount = 0;
+      int framesRecorded = 0;
       try
       {
         // Clips shorter than the minimum are discarded rather than saved.
-        var vidDis = _lastVideoLength < _minVideoLength ? iVidCapPro.VideoDisposition.Discard : iVidCapPro.VideoDisposition.SaveAsync;
-        var status = _videoCapturer.EndRecordingSession(vidDis, ref sessionCount);
+        var disposition = _lastVideoLength < _minVideoLength ? iVidCapPro.VideoDisposition.Discard : iVidCapPro.VideoDisposition.SaveAsync;
+        var status = _videoCapturer.EndRecordingSession(disposition, ref framesRecorded);
         DebugManager.Log("[IVC_VideoRecorder] EndRecordingSession: " + status);
       }
       catch (System.Exception ex)
