@@ -232,8 +232,8 @@ namespace EvviVan
             var sdkInt = new AndroidJavaClass("android.os.Build$VERSION").GetStatic<int>("SDK_INT");
             // API level 19; from there on the file is scanned directly instead of broadcasting a
             // mount event.
-            int mimicKitkat = 19;
-            if (sdkInt >= mimicKitkat)
+            int kitkat = 19;
+            if (sdkInt >= kitkat)
             {
                 var jClass_MediaScannerConnection = new AndroidJavaClass("android.media.MediaScannerConnection");
                 jClass_MediaScannerConnection.CallStatic("scanFile",
