@@ -292,8 +292,8 @@ namespace EvviVan
 
                 foreach (var location in locations)
                 {
-                    AndroidJavaObject external = images.GetStatic<AndroidJavaObject>(location);
-                    AndroidJavaObject cursor = unityActivity.Call<AndroidJavaObject>("managedQuery", external, projection, null, null, null);
+                    AndroidJavaObject contentUri = images.GetStatic<AndroidJavaObject>(location);
+                    AndroidJavaObject cursor = unityActivity.Call<AndroidJavaObject>("managedQuery", contentUri, projection, null, null, null);
                     bool result = cursor.Call<bool>("moveToFirst");
                     
                     while (result)
