@@ -547,9 +547,9 @@ namespace EvviVan
 			// never divided by zero.
 			if (MediaPlayer.Info != null && MediaPlayer.Info.GetDurationMs() > 0f)
 			{
-				var seek = MediaPlayer.Control.GetCurrentTimeMs();
+				var currentTimeMs = MediaPlayer.Control.GetCurrentTimeMs();
 				// 15000 ms into a 60000 ms clip reports 0.25.
-				_seek = seek / MediaPlayer.Info.GetDurationMs();
+				_seek = currentTimeMs / MediaPlayer.Info.GetDurationMs();
 
 				if (onSeekPositionChanged != null)
 				{
