@@ -175,7 +175,7 @@ namespace EvviVan
 		{
 			get
 			{
-				if (_mediaPlayer == null && _mediaPlayer == null)
+				if (_mediaPlayer == null)
 				{
 					_mediaPlayer = gameObject.GetComponentInChildren<MediaPlayer>();
 
@@ -201,7 +201,6 @@ namespace EvviVan
 					// a replacement set here is not subscribed by this class.
 					_mediaPlayer.CloseVideo();
 					_mediaPlayer.Events.RemoveAllListeners();
-					_mediaPlayer = null;
 					_mediaPlayer = value;
 					
 					if (_graphic != null)
@@ -548,9 +547,9 @@ namespace EvviVan
 			// never divided by zero.
 			if (MediaPlayer.Info != null && MediaPlayer.Info.GetDurationMs() > 0f)
 			{
-				var seek = MediaPlayer.Control.GetCurrentTimeMs();
+				var currentTimeMs = MediaPlayer.Control.GetCurrentTimeMs();
 				// 15000 ms into a 60000 ms clip reports 0.25.
-				_seek = seek / MediaPlayer.Info.GetDurationMs();
+				_seek = currentTimeMs / MediaPlayer.Info.GetDurationMs();
 
 				if (onSeekPositionChanged != null)
 				{

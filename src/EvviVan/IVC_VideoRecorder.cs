@@ -135,7 +135,7 @@ namespace EvviVan
       {
         if (width > height)
         {
-            float aspect = (float)width / (float)height;
+            float aspect = (float)width / height;
             DebugManager.Log("IVC Record - Landscape aspect:" + aspect);
             // Above 1.4:1 is treated as widescreen and uses 16:9 (1280x720); otherwise 4:3
             // (1024x768).
@@ -152,7 +152,7 @@ namespace EvviVan
         }
         else
         {
-            float aspect = (float)height / (float)width;
+            float aspect = (float)height / width;
             DebugManager.Log("IVC Record - Portrait aspect:" + aspect);
             if (aspect > 1.4f)
             {
@@ -199,12 +199,12 @@ namespace EvviVan
 
       if(OnRecordingProgress != null) OnRecordingProgress(0);
 
-      int sessionCount = 0;
+      int framesRecorded = 0;
       try
       {
         // Clips shorter than the minimum are discarded rather than saved.
-        var vidDis = _lastVideoLength < _minVideoLength ? iVidCapPro.VideoDisposition.Discard : iVidCapPro.VideoDisposition.SaveAsync;
-        var status = _videoCapturer.EndRecordingSession(vidDis, ref sessionCount);
+        var disposition = _lastVideoLength < _minVideoLength ? iVidCapPro.VideoDisposition.Discard : iVidCapPro.VideoDisposition.SaveAsync;
+        var status = _videoCapturer.EndRecordingSession(disposition, ref framesRecorded);
         DebugManager.Log("[IVC_VideoRecorder] EndRecordingSession: " + status);
       }
       catch (System.Exception ex)
