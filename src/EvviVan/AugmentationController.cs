@@ -367,7 +367,7 @@ namespace EvviVan
 
 			jsonString.TryParseVector(ref offset);
 
-			SetCenterOffset((Vector3)offset);
+			SetCenterOffset(offset);
 		}
 
 		public void SetCenterOffset(Vector3 offset)
@@ -758,18 +758,18 @@ namespace EvviVan
 
 			Space space = (Space)(Enum.Parse(typeof(Space), spaceName));
 															
-			Vector4 vector = space == Space.Local ? (Vector4)targetGO.transform.localPosition : (Vector4)targetGO.transform.position;
+			Vector4 vector = space == Space.Local ? targetGO.transform.localPosition : targetGO.transform.position;
 			positionValue.TryParseVector(ref vector);
 			
 			switch (space) {
 			case Space.World:
-				targetGO.transform.position = (Vector3)vector;
+				targetGO.transform.position = vector;
 				break;
 			case Space.Local:
-				targetGO.transform.localPosition = (Vector3)vector;
+				targetGO.transform.localPosition = vector;
 				break;
 			case Space.Camera:
-				targetGO.transform.position = Camera.main.transform.TransformPoint((Vector3)vector);
+				targetGO.transform.position = Camera.main.transform.TransformPoint(vector);
 				break;
 			}
 		}
@@ -805,15 +805,15 @@ namespace EvviVan
 			
 			Space space = (Space)(Enum.Parse(typeof(Space), spaceName));
 
-			Vector4 vector = space == Space.Local ? (Vector4)targetGO.transform.localEulerAngles : (Vector4)targetGO.transform.eulerAngles;
+			Vector4 vector = space == Space.Local ? targetGO.transform.localEulerAngles : targetGO.transform.eulerAngles;
 			eulerAnglesValue.TryParseVector(ref vector);
 						
 			switch (space) {
 			case Space.World:
-				targetGO.transform.eulerAngles = (Vector3)vector;
+				targetGO.transform.eulerAngles = vector;
 				break;
 			case Space.Local:
-				targetGO.transform.localEulerAngles = (Vector3)vector;
+				targetGO.transform.localEulerAngles = vector;
 				break;
 			case Space.Camera:
 				targetGO.transform.eulerAngles = Camera.main.transform.eulerAngles + (Vector3)vector;
@@ -840,10 +840,10 @@ namespace EvviVan
 				return;
 			}
 			
-			Vector4 vector = (Vector4)targetGO.transform.localScale;
+			Vector4 vector = targetGO.transform.localScale;
 			scaleValue.TryParseVector(ref vector);
 						
-			targetGO.transform.localScale = (Vector3)vector;
+			targetGO.transform.localScale = vector;
 		}
 		
 		public void SetParent(string jsonString)
