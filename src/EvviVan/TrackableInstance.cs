@@ -438,7 +438,7 @@ namespace EvviVan
                 // Making sure the correct TrackableInstance is registered to the correct TrackableBehaviour using Instance Id fetched from the VuMarkBehaviour.
                 if (trackableBehaviour is VuMarkBehaviour)
                 {
-                    TrackableInstance instance = AppManager.Instance.GetTrackableInstance(((VuMarkBehaviour)trackableBehaviour).gameObject);
+                    TrackableInstance instance = AppManager.Instance.GetTrackableInstance(trackableBehaviour.gameObject);
                     if (instance != this)
                     {
                         DebugManager.Log("[TrackableInstance] InstanceIds are Different. Changing instances: " + target.Name + " vs: " + instance.target.Name);
@@ -891,7 +891,7 @@ namespace EvviVan
                 {
                     if (bundleInstance.isLoaded && bundleInstance.bundleGO != null)
                     {
-                        GameObject bundleInstantiated = (GameObject)Instantiate(bundleInstance.bundleGO, context.transform);
+                        GameObject bundleInstantiated = Instantiate(bundleInstance.bundleGO, context.transform);
                         bundleInstantiated.name = bundleInstantiated.name.Replace("(Clone)", string.Empty);
                         bundleInstantiated.transform.localScale = Vector3.one;
                         bundleInstantiated.transform.localRotation = Quaternion.identity;
@@ -937,7 +937,7 @@ namespace EvviVan
             bundleInstance.isLoaded = request.succeeded;
             if (bundleInstance.isLoaded)
             {
-                GameObject bundleInstantiated = (GameObject)Instantiate(request.result, context.transform);
+                GameObject bundleInstantiated = Instantiate(request.result, context.transform);
                 bundleInstantiated.name = bundleInstantiated.name.Replace("(Clone)", string.Empty);
                 bundleInstantiated.transform.localScale = Vector3.one;
                 bundleInstantiated.transform.localRotation = Quaternion.identity;
