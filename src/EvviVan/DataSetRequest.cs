@@ -23,7 +23,7 @@ namespace EvviVan
         protected override IEnumerator HandleRequest() 
         {
             // With no PlayerPrefs entry, the bundled version is taken as the local one.
-            int localFileVersion = PlayerPrefs.GetInt(_collection.Name, (int)_collection.BakedFileVersion);
+            int localFileVersion = PlayerPrefs.GetInt(_collection.Name, _collection.BakedFileVersion);
 
             if (localFileVersion < _collection.FileVersion) 
             {
