@@ -26,7 +26,7 @@ namespace EvviVan
         /// actually changes.
         /// </summary>
         private bool _wasTrackingTarget;
-        private bool _wasTrackabledEnabled;
+        private bool _wasTrackableEnabled;
         
         // collections
         private List<CollectionInstance> _collections = new List<CollectionInstance>();
@@ -460,14 +460,14 @@ namespace EvviVan
             _isTrackableEnabled = EnabledTrackables.Count > 0;
 
             // Fires when either the tracked state or the enabled state flips.
-            if (_wasTrackingTarget != _isTrackingTarget || _wasTrackabledEnabled != _isTrackableEnabled)
+            if (_wasTrackingTarget != _isTrackingTarget || _wasTrackableEnabled != _isTrackableEnabled)
             {
                 if (OnTrackerStateChanged != null)
                     OnTrackerStateChanged();
             }
 
             _wasTrackingTarget = _isTrackingTarget;
-            _wasTrackabledEnabled = _isTrackableEnabled;
+            _wasTrackableEnabled = _isTrackableEnabled;
         }
 
         private void SetupTrackableEventHandler(TrackableBehaviour trackableBehaviour, TrackableInstance instance)
