@@ -51,9 +51,9 @@ namespace EvviVan
 
 			AudioSource[] audioSources = this.GetComponentsInChildren<AudioSource>();
 			if (audioSources != null) {
-				for(int emitterIndex = 0; emitterIndex < audioSources.Length; emitterIndex++) {
-					if(audioSources[emitterIndex].clip != null)
-						_clipDictionary[audioSources[emitterIndex].clip.name.ToLower().Trim()] = audioSources[emitterIndex];
+				for(int sourceIndex = 0; sourceIndex < audioSources.Length; sourceIndex++) {
+					if(audioSources[sourceIndex].clip != null)
+						_clipDictionary[audioSources[sourceIndex].clip.name.ToLower().Trim()] = audioSources[sourceIndex];
 				}
 			}
 			
