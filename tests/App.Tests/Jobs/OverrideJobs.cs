@@ -9,7 +9,7 @@ using Seen = System.Func<UnityEngine.GameObject, EvviVan.TrackableInstance, bool
 
 namespace App.Tests.Jobs
 {
-    // A5: each override type applied through the started app's TrackableInstance on content built like a bundle's.
+    // Each override type applied through the started app's TrackableInstance on content built like a bundle's.
     [Collection("Engine")]
     public class OverrideJobs : IClassFixture<OverrideJobs.Started>
     {

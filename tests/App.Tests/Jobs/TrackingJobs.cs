@@ -9,7 +9,7 @@ using Xunit;
 
 namespace App.Tests.Jobs
 {
-    // A3 collections, A4 tracking, A6 centering, A7 holodex, through the start and the served data.
+    // Collections, tracking, centering and the holodex, through the start and the served data.
     [Collection("Engine")]
     public class TrackingJobs
     {
@@ -22,7 +22,7 @@ namespace App.Tests.Jobs
         static string Served(AppHarness h) { return h.Patch(File.ReadAllText(Path.Combine(Start.App.RepoRoot(), "stubs", "server", "dev", "appdata.xml"))); }
 
         [Fact]
-        public void A3_CollectionsLoadNewerFromServerElseBakedAndMinimumAgeStaysUnloaded()
+        public void CollectionsLoadNewerFromServerElseBakedAndMinimumAgeStaysUnloaded()
         {
             using (var app = new AppHarness())
             {
@@ -40,7 +40,7 @@ namespace App.Tests.Jobs
         [InlineData("stickers", null)]
         [InlineData("tattoos", "<QCARConfig><Tracking>")]
         [InlineData("tattoos", "")]
-        public void A3_DatasetTheServerCannotGiveFallsBackToBaked(string collection, string servedXml)
+        public void DatasetTheServerCannotGiveFallsBackToBaked(string collection, string servedXml)
         {
             using (var app = new AppHarness((h, baked) =>
             {
@@ -55,7 +55,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A4_FoundTargetDownloadsShowsAndLostHidesAfterGrace()
+        public void FoundTargetDownloadsShowsAndLostHidesAfterGrace()
         {
             using (var app = new AppHarness())
             {
@@ -80,7 +80,7 @@ namespace App.Tests.Jobs
 
         // With extended tracking (0.5 s), a target found again within it stays shown and is not lost; one that stays away is lost when it ends, then hidden after its grace.
         [Fact]
-        public void A4_ExtendedTrackingKeepsRefoundTargetElseLosesItWhenItEnds()
+        public void ExtendedTrackingKeepsRefoundTargetElseLosesItWhenItEnds()
         {
             using (var app = new AppHarness((h, baked) => h.Server.Put("dev/appdata.xml", Served(h).Replace("<override override_type=\"set_grace_period\"", "<override override_type=\"set_extend_tracking\" execution_time=\"on_startup\" property_value=\"0.5\" /><override override_type=\"set_grace_period\""))))
             {
@@ -110,7 +110,7 @@ namespace App.Tests.Jobs
         [InlineData("is_tracked", true, false)]
         [InlineData("was_tracked", true, true)]
         [InlineData("ever_tracked", true, true)]
-        public void A4_ComboCriteria(string criteria, bool dragonLostFirst, bool fires)
+        public void ComboCriteria(string criteria, bool dragonLostFirst, bool fires)
         {
             using (var app = new AppHarness((h, baked) => h.Server.Put("dev/appdata.xml", Served(h).Replace("on_combo_found\" combo_with=\"dragon\"", "on_combo_found\" combo_with=\"dragon\" combo_criteria=\"" + criteria + "\""))))
             {
@@ -126,7 +126,7 @@ namespace App.Tests.Jobs
 
         // With more than maxAugmentations enabled the oldest is unloaded (its on_unloaded runs); the newest stays.
         [Fact]
-        public void A4_PoolEvictsOldestBeyondMaxAugmentations()
+        public void PoolEvictsOldestBeyondMaxAugmentations()
         {
             using (var app = new AppHarness((h, baked) =>
             {
@@ -146,7 +146,7 @@ namespace App.Tests.Jobs
 
         // Centered by the star's override; centering the rose drops the star (one at a time); close disables; the front camera blocks.
         [Fact]
-        public void A6_CenteringOneAtATimeCloseAndFrontCamera()
+        public void CenteringOneAtATimeCloseAndFrontCamera()
         {
             using (var app = new AppHarness())
             {
@@ -167,7 +167,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A7_HolodexListsCollectionsTogglesDatasetsAndCentersSeenTarget()
+        public void HolodexListsCollectionsTogglesDatasetsAndCentersSeenTarget()
         {
             using (var app = new AppHarness())
             {
