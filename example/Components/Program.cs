@@ -1,4 +1,4 @@
-// Components example: puts each library component (jobs C1-C18) on objects, runs frames and prints what each computed.
+// Components example: puts each library component on objects, runs frames and prints what each computed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ using Vuforia;
 
 var lit = new Material(Shader.Find("Standard")) { name = "Lit" };
 EngineHost.LoadScene(() => { }); // runs the [RuntimeInitializeOnLoadMethod]s
-Print("C16 VuforiaRuntimeInitialization: factory " + BehaviourComponentFactory.Instance.GetType().Name);
+Print("VuforiaRuntimeInitialization: factory " + BehaviourComponentFactory.Instance.GetType().Name);
 var mainCamera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
 mainCamera.transform.position = new Vector3(0, 2, -10);
 mainCamera.transform.rotation = Quaternion.Euler(10, 0, 0);
@@ -61,19 +61,19 @@ for (int i = 0; i < 5; i++)
     layerMasks += " " + lightObject.layer + "/" + lightObject.GetComponent<Light>().cullingMask;
 }
 RunFrames(5);
-Print("C1 Billboard: forward " + billboard.transform.forward + " = camera's " + mainCamera.transform.forward + "; noPitch euler " + noPitchBillboard.transform.eulerAngles);
-Print("C9 SpinProgress: 90 deg/s, 0.5 s -> euler y " + spinner.transform.eulerAngles.y.ToString("0.#"));
-Print("C4 EnableRandomChild: active children " + (randomParent.GetComponentsInChildren<Transform>().Length - 1));
-Print("C5 LightingMask: layer/light mask" + layerMasks);
-Print("C2 ChangeDrawOrder: render queue " + drawOrderObject.GetComponent<Renderer>().material.renderQueue + " (shared " + lit.renderQueue + ")");
-Print("C6 QualitySettingsHelper: shadowDistance " + QualitySettings.shadowDistance + ", near plane " + QualitySettings.shadowNearPlaneOffset);
-Print("C3 DebugEnabler: DebugManager.IsDebugMode " + DebugManager.IsDebugMode);
+Print("Billboard: forward " + billboard.transform.forward + " = camera's " + mainCamera.transform.forward + "; noPitch euler " + noPitchBillboard.transform.eulerAngles);
+Print("SpinProgress: 90 deg/s, 0.5 s -> euler y " + spinner.transform.eulerAngles.y.ToString("0.#"));
+Print("EnableRandomChild: active children " + (randomParent.GetComponentsInChildren<Transform>().Length - 1));
+Print("LightingMask: layer/light mask" + layerMasks);
+Print("ChangeDrawOrder: render queue " + drawOrderObject.GetComponent<Renderer>().material.renderQueue + " (shared " + lit.renderQueue + ")");
+Print("QualitySettingsHelper: shadowDistance " + QualitySettings.shadowDistance + ", near plane " + QualitySettings.shadowNearPlaneOffset);
+Print("DebugEnabler: DebugManager.IsDebugMode " + DebugManager.IsDebugMode);
 DebugManager.EnableDebugMode(true);
-Print("C7 RealtimeReflection: probe at " + probe.transform.position + ", rendered " + probe.GetComponent<ReflectionProbe>().renderCount + "x in 5 frames");
+Print("RealtimeReflection: probe at " + probe.transform.position + ", rendered " + probe.GetComponent<ReflectionProbe>().renderCount + "x in 5 frames");
 
 var simpleButton = NewObject("Button").AddComponent<SimpleButton>();
 simpleButton.myUnityEvent = new UnityEvent();
-simpleButton.myUnityEvent.AddListener(() => Print("C8 SimpleButton: event invoked"));
+simpleButton.myUnityEvent.AddListener(() => Print("SimpleButton: event invoked"));
 simpleButton.emailSubject = "Hello there";
 simpleButton.gameObject.SetActive(true);
 // A click lands on the button's collider in front of the camera.
@@ -104,7 +104,7 @@ foreach (ModelResizer.ResizeMode mode in Enum.GetValues(typeof(ModelResizer.Resi
     resizer.resizeMode = mode;
     model.SetActive(true);
     RunFrames(2);
-    Print("C10 ModelResizer " + mode + ": scale/offset " + model.transform.localScale.x.ToString("0.###") + " " + model.transform.localPosition.ToString("0.###")
+    Print("ModelResizer " + mode + ": scale/offset " + model.transform.localScale.x.ToString("0.###") + " " + model.transform.localPosition.ToString("0.###")
         + ", bounds centre at " + boundsBox.transform.TransformPoint(boundsCollider.center).ToString("0.###"));
 }
 
@@ -119,7 +119,7 @@ clipper.clipYAxis = false;
 clipped.SetActive(true);
 RunFrames(1);
 var clippedMaterials = clipped.GetComponent<Renderer>().materials;
-Print("C11 ModelClipper: _Clip_Y " + clippedMaterials[0].GetFloat("_Clip_Y") + ", keywords " + string.Join(" ", clippedMaterials[0].shaderKeywords) + ", (1,3,0) clips to "
+Print("ModelClipper: _Clip_Y " + clippedMaterials[0].GetFloat("_Clip_Y") + ", keywords " + string.Join(" ", clippedMaterials[0].shaderKeywords) + ", (1,3,0) clips to "
     + clippedMaterials[0].GetMatrix("_clipMatrix").MultiplyPoint(new Vector3(1, 3, 0)) + ", plain material untouched " + !clippedMaterials[1].HasProperty("_clipMatrix"));
 
 // The first part has normals and tangents with w = -1 (mirrored UVs), the others have neither; the
@@ -137,7 +137,7 @@ meshTools.combineOnAwake = true;
 combineRoot.SetActive(true);
 var combined = combineRoot.transform.Find("Root : 0").GetComponent<MeshFilter>().sharedMesh;
 meshTools.CombineChildren();
-Print("C12 MeshTools: 3 children -> " + combined.vertexCount + " vertices, " + combined.normals.Length + " normals, tangent w " + combined.tangents[0].w
+Print("MeshTools: 3 children -> " + combined.vertexCount + " vertices, " + combined.normals.Length + " normals, tangent w " + combined.tangents[0].w
     + ", submeshes of " + combined.GetIndices(0).Length / 3 + " and " + combined.GetIndices(1).Length / 3 + " triangles, first facing " + TriangleNormal(combined, 0)
     + "; second combine adds " + (combineRoot.transform.childCount - 4) + " object");
 
@@ -189,7 +189,7 @@ singleTools.combineChildren = false;
 singleTools.recalculateNormals = true;
 RunQuietly(() => singleRoot.SetActive(true));
 var singleCombined = singleRoot.transform.Find("Single_Combined")?.GetComponent<MeshFilter>().sharedMesh;
-Print("C13 MeshTools2: simplify 25 -> " + simplified.vertexCount + " vertices, " + simplified.GetIndices(0).Length / 3 + " triangles of area " + surfaceArea.ToString("0.##")
+Print("MeshTools2: simplify 25 -> " + simplified.vertexCount + " vertices, " + simplified.GetIndices(0).Length / 3 + " triangles of area " + surfaceArea.ToString("0.##")
     + ", bounds " + simplified.bounds.size + ", progress " + simplifyProgress[0].ToString("0.##") + " to " + simplifyProgress[^1].ToString("0.##")
     + "; 4 parts subdivided into objects of" + pieceSizes + " vertices; combineChildren off: "
     + (singleCombined == null ? "no object" : singleCombined.vertexCount + " vertices, normal " + singleCombined.normals[0]));
@@ -200,9 +200,9 @@ group.Add(new LW_Shape(new[] { new Vector3(2, 0), new Vector3(3, 0), new Vector3
 var colliderBuffer = new LW_ColliderBuffer();
 colliderBuffer.Rebuild(group, new LW_Collider(), new LW_Canvas(), true);
 var colliderPoints = colliderBuffer.GetPoints(Matrix4x4.TRS(new Vector3(10, 0, 0), Quaternion.identity, Vector3.one * 2));
-Print("C14 LW_ColliderBuffer: " + colliderBuffer.paths.Count + " paths, " + colliderPoints.Length + " points, last mapped to " + colliderPoints[6]);
+Print("LW_ColliderBuffer: " + colliderBuffer.paths.Count + " paths, " + colliderPoints.Length + " points, last mapped to " + colliderPoints[6]);
 
-// C15 UI controls
+// UI controls
 var canvas = NewRectObject("Canvas", null, 800, 600, typeof(Canvas));
 canvas.anchoredPosition = new Vector2(400, 300);
 new GameObject("EventSystem", typeof(EventSystem));
@@ -211,7 +211,7 @@ var cameraButton = NewRectObject("Record", canvas, 100, 100, typeof(Image)).game
 foreach (var eventField in new[] { "m_OnClick", "m_OnStartHold", "m_OnEndHold" })
 {
     var buttonEvent = new UnityEvent();
-    buttonEvent.AddListener(() => Print("C15 CameraButton: " + eventField.Substring(4) + " at t=" + Time.time.ToString("0.0")));
+    buttonEvent.AddListener(() => Print("CameraButton: " + eventField.Substring(4) + " at t=" + Time.time.ToString("0.0")));
     SetPrivateField(cameraButton, eventField, buttonEvent);
 }
 cameraButton.gameObject.SetActive(true);
@@ -227,7 +227,7 @@ var catcher = NewRectObject("Catcher", canvas, 200, 200, typeof(ClickableRect));
 catcher.localPosition = new Vector3(250, 0, 0);
 catcher.gameObject.SetActive(true);
 RunFrames(1);
-Print("C15 ClickableRect: (650,300) hits " + EventSystem.HostRaycast(new Vector2(650, 300)).name + ", vertices " + catcher.GetComponent<ClickableRect>().HostVertices.Count);
+Print("ClickableRect: (650,300) hits " + EventSystem.HostRaycast(new Vector2(650, 300)).name + ", vertices " + catcher.GetComponent<ClickableRect>().HostVertices.Count);
 
 var panelRect = NewRectObject("Panel", canvas, 200, 100, typeof(CanvasGroup));
 var panel = panelRect.gameObject.AddComponent<PanelController>();
@@ -241,7 +241,7 @@ RunFrames(5);
 string hiddenState = panelState();
 panel.EnablePanel(true);
 RunFrames(8);
-Print("C15 PanelController: off at 0.3 s " + halfwayState + ", end " + hiddenState + "; on " + panelState());
+Print("PanelController: off at 0.3 s " + halfwayState + ", end " + hiddenState + "; on " + panelState());
 
 var scaledImage = NewRectObject("Photo", canvas, 100, 100).gameObject.AddComponent<ScaledRawImage>();
 scaledImage.texture = new Texture2D(200, 100);
@@ -249,9 +249,9 @@ var shadowLabel = NewRectObject("Label", canvas, 40, 20, typeof(Image), typeof(S
 scaledImage.gameObject.SetActive(true);
 shadowLabel.gameObject.SetActive(true);
 RunFrames(1);
-Print("C15 ScaledRawImage: 200x100 texture in 100x100 rect -> quad " + (scaledImage.HostVertices[2].position - scaledImage.HostVertices[0].position));
+Print("ScaledRawImage: 200x100 texture in 100x100 rect -> quad " + (scaledImage.HostVertices[2].position - scaledImage.HostVertices[0].position));
 var shadowVertices = shadowLabel.GetComponent<Image>().HostVertices;
-Print("C15 Shadow3D: " + shadowVertices.Count + " vertices (shadow + original), z " + shadowVertices[0].position.z + " / " + shadowVertices[11].position.z);
+Print("Shadow3D: " + shadowVertices.Count + " vertices (shadow + original), z " + shadowVertices[0].position.z + " / " + shadowVertices[11].position.z);
 
 var toggleController = NewRectObject("Toggle", canvas, 50, 50).gameObject.AddComponent<ToggleController>();
 toggleController.onGameObject = NewObject("On");
@@ -259,7 +259,7 @@ toggleController.offGameObject = NewObject("Off");
 toggleController.gameObject.SetActive(true);
 string offActiveBefore = toggleController.offGameObject.activeSelf.ToString();
 toggleController.GetComponent<Toggle>().isOn = true;
-Print("C15 ToggleController: off object active " + offActiveBefore + ", after isOn on/off " + toggleController.onGameObject.activeSelf + "/" + toggleController.offGameObject.activeSelf);
+Print("ToggleController: off object active " + offActiveBefore + ", after isOn on/off " + toggleController.onGameObject.activeSelf + "/" + toggleController.offGameObject.activeSelf);
 
 var fittedRect = NewRectObject("Fitter", canvas, 10, 10);
 var layoutElement = fittedRect.gameObject.AddComponent<LayoutElement>();
@@ -273,9 +273,9 @@ fittedRect.gameObject.SetActive(true);
 RunFrames(2);
 string earlySize = fittedRect.sizeDelta.ToString();
 RunFrames(60);
-Print("C15 AnimatedContentSizeFitter: (preferred w, min h) " + earlySize + " after 2 frames, " + fittedRect.sizeDelta + " after 62");
+Print("AnimatedContentSizeFitter: (preferred w, min h) " + earlySize + " after 2 frames, " + fittedRect.sizeDelta + " after 62");
 
-// C16 Vuforia scripts
+// Vuforia scripts
 var occluder = NewMeshObject("Occluder", null, new Mesh(), lit, lit, lit);
 occluder.SetActive(false);
 occluder.AddComponent<MaskOutBehaviour>().maskMaterial = new Material(lit) { name = "Mask" };
@@ -289,8 +289,8 @@ occluder.SetActive(true);
 hiddenObject.SetActive(true);
 word.SetActive(true);
 RunFrames(1);
-Print("C16 MaskOutBehaviour: slots " + string.Join(",", Array.ConvertAll(occluder.GetComponent<Renderer>().sharedMaterials, material => material.name)));
-Print("C16 TurnOff(Word)Behaviour: removed " + (!hiddenObject.GetComponent<MeshRenderer>() && !hiddenObject.GetComponent<MeshFilter>() && !word.GetComponent<MeshRenderer>() && !word.transform.Find("Text")));
+Print("MaskOutBehaviour: slots " + string.Join(",", Array.ConvertAll(occluder.GetComponent<Renderer>().sharedMaterials, material => material.name)));
+Print("TurnOff(Word)Behaviour: removed " + (!hiddenObject.GetComponent<MeshRenderer>() && !hiddenObject.GetComponent<MeshFilter>() && !word.GetComponent<MeshRenderer>() && !word.transform.Find("Text")));
 
 var factory = new VuforiaBehaviourComponentFactory();
 var behaviourNames = "";
@@ -301,7 +301,7 @@ foreach (var method in factory.GetType().GetMethods())
         behaviourNames += " " + method.Invoke(factory, new object[] { NewObject("Behaviour") }).GetType().Name;
     }
 }
-Print("C16 factory:" + behaviourNames + " " + factory.CreateVuforiaConfiguration().GetType().Name);
+Print("factory:" + behaviourNames + " " + factory.CreateVuforiaConfiguration().GetType().Name);
 
 var target = NewObject("Target");
 SetPrivateField(factory.AddImageTargetBehaviour(target), "mTrackableName", "rose");
@@ -313,7 +313,7 @@ RunFrames(1);
 trackableHandler.OnTrackableStateChanged(0, TrackableBehaviour.Status.TRACKED);
 string foundState = contentCollider.enabled + "/" + contentCollider.GetComponent<Renderer>().enabled;
 trackableHandler.OnTrackableStateChanged(0, TrackableBehaviour.Status.NOT_FOUND);
-Print("C16 WireframeTrackableEventHandler: collider/renderer found " + foundState + ", lost " + contentCollider.enabled + "/" + contentCollider.GetComponent<Renderer>().enabled);
+Print("WireframeTrackableEventHandler: collider/renderer found " + foundState + ", lost " + contentCollider.enabled + "/" + contentCollider.GetComponent<Renderer>().enabled);
 
 var textBenchmark = NewObject("Bench").AddComponent<Benchmark03>();
 var meshBenchmark = NewObject("Bench").AddComponent<Benchmark03>();
@@ -324,7 +324,7 @@ meshBenchmark.TheFont = new Font("Arial") { material = lit };
 textBenchmark.gameObject.SetActive(true);
 meshBenchmark.gameObject.SetActive(true);
 RunFrames(1);
-Print("C17 Benchmark03: " + UnityEngine.Object.FindObjectsOfType<TextMeshPro>().Length + " TextMeshPro + " + UnityEngine.Object.FindObjectsOfType<TextMesh>().Length + " TextMesh");
+Print("Benchmark03: " + UnityEngine.Object.FindObjectsOfType<TextMeshPro>().Length + " TextMeshPro + " + UnityEngine.Object.FindObjectsOfType<TextMesh>().Length + " TextMesh");
 
 var appData = new AppData();
 appData.Bundles.Add(new BundleDefinition { _name = "dragon", _versionAndroid = 3 });
@@ -338,7 +338,7 @@ appData.SaveOverridesXML(overridesPath, new() { new Override { _overrideType = "
 var loadedTarget = AppData.LoadFromXML(File.ReadAllText(appDataPath)).targetDict["rose"];
 var loadedBundle = (BundleInstance)loadedTarget.Augmentations[0];
 var loadedOverride = AppData.LoadOverridesXML(File.ReadAllText(overridesPath))[0];
-Print("C18 AppData XML: target " + loadedTarget.Name + " age " + loadedTarget._minimumAge + ", bundle " + loadedBundle.BundleName + " linked v" + loadedBundle.bundle._versionAndroid
+Print("AppData XML: target " + loadedTarget.Name + " age " + loadedTarget._minimumAge + ", bundle " + loadedBundle.BundleName + " linked v" + loadedBundle.bundle._versionAndroid
     + "; overrides XML: " + loadedOverride.OverrideType + " " + loadedOverride.TargetName + " delay " + loadedOverride.Delay);
 
 void Print(object line)
