@@ -3,7 +3,7 @@ using Xunit;
 
 namespace App.Tests.Components;
 
-// C1-C11: components that AR content puts on its objects.
+// Components that AR content puts on its objects.
 [Collection("Engine")]
 public class ContentComponentTests : ComponentTest
 {

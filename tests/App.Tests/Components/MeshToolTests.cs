@@ -7,7 +7,7 @@ using Xunit;
 
 namespace App.Tests.Components;
 
-// C12 MeshTools, C13 MeshTools2 + VertexBuffer, C14 LW_ColliderBuffer.
+// MeshTools, MeshTools2 + VertexBuffer, LW_ColliderBuffer.
 [Collection("Engine")]
 public class MeshToolTests : ComponentTest
 {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace App.Tests.Components;
 
-// C15: the app's UI controls.
+// The app's UI controls.
 [Collection("Engine")]
 public class UIControlTests : ComponentTest
 {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace App.Tests.Components;
 
-// C16 Vuforia scripts, C17 TMPro Benchmark03, C18 data files.
+// Vuforia scripts, TMPro Benchmark03, data files.
 [Collection("Engine")]
 public class VuforiaAndDataTests : ComponentTest
 {
