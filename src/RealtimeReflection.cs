@@ -24,11 +24,11 @@ public class RealtimeReflection : MonoBehaviour {
     
     void UpdateProbe() {
         // update the probeTransform's position
-        Vector3 reflectionManeRelative = reflectionPlaneTransform.worldToLocalMatrix.MultiplyPoint3x4(cameraTransform.position);
+        Vector3 reflectionPlaneRelative = reflectionPlaneTransform.worldToLocalMatrix.MultiplyPoint3x4(cameraTransform.position);
         // Negating local y mirrors the camera across the plane's local XZ plane.
-        reflectionManeRelative.y *= -1;
-        Vector3 probeManeRelative = reflectionPlaneTransform.localToWorldMatrix.MultiplyPoint3x4(reflectionManeRelative);
-        probeTransform.position = probeManeRelative;
+        reflectionPlaneRelative.y *= -1;
+        Vector3 probeWorldPosition = reflectionPlaneTransform.localToWorldMatrix.MultiplyPoint3x4(reflectionPlaneRelative);
+        probeTransform.position = probeWorldPosition;
         probe.RenderProbe();
     }
 
