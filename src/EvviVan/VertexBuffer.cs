@@ -272,7 +272,7 @@ namespace EvviVan
             Vector4[] tangs = originalMesh.tangents;
             Vector2[] uv_0s = originalMesh.uv;
             Vector2[] uv_1s = originalMesh.uv2;
-            Color32[] clors = originalMesh.colors32;
+            Color32[] colors = originalMesh.colors32;
 
             int totalIterations = verts.Length;
             for (int subIndex = 0; subIndex < originalMesh.subMeshCount; subIndex++)
@@ -313,9 +313,9 @@ namespace EvviVan
                     vert.uv1 = uv_1s[vIndex];
                 }
 
-                if (vIndex < clors.Length)
+                if (vIndex < colors.Length)
                 {
-                    vert.color = clors[vIndex];
+                    vert.color = colors[vIndex];
                 }
 
 
