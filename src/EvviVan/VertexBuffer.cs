@@ -1079,13 +1079,13 @@ namespace EvviVan
             // Every surviving corner of the removed vertex's triangles now has a stale cost. Each
             // is marked dirty and re-sorted in turn, so the heap recomputes and places it before
             // the next one is touched.
-            for (int triangles = 0; triangles < minVertex.triangles.Count; triangles++)
+            for (int i = 0; i < minVertex.triangles.Count; i++)
             {
                 // The triangles list holds the offset of a triangle's first index in its submesh
                 // list, so +1 and +2 reach the other two corners.
-                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles]]));
-                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 1]));
-                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 2]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[i]]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[i] + 1]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[i] + 2]));
             }
         }
 
