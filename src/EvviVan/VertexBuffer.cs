@@ -638,50 +638,50 @@ namespace EvviVan
                         }
 
                         var subVbo = subDividedVbos[subVboIndex];
-                        var subIndexLookup2 = indexLookup[subVboIndex];
-                        var subVertexLookup2 = vertexLookup[subVboIndex];
+                        var subVboIndexLookup = indexLookup[subVboIndex];
+                        var subVboVertexLookup = vertexLookup[subVboIndex];
 
                         if (newIndex1 == -1)
                         {
                             newIndex1 = subVbo.AddVert(vert1);
-                            if (checkForSharedVertices && !subIndexLookup2.ContainsKey(oldIndex1))
+                            if (checkForSharedVertices && !subVboIndexLookup.ContainsKey(oldIndex1))
                             {
-                                subIndexLookup2.Add(oldIndex1, newIndex1);
+                                subVboIndexLookup.Add(oldIndex1, newIndex1);
                             }
 
                             if (checkForSharedPositions)
                             {
-                                subVertexLookup2.Add(vert1.position);
+                                subVboVertexLookup.Add(vert1.position);
                             }
                         }
 
                         if (newIndex2 == -1)
                         {
                             newIndex2 = subVbo.AddVert(vert2);
-                            if (checkForSharedVertices && !subIndexLookup2.ContainsKey(oldIndex2))
+                            if (checkForSharedVertices && !subVboIndexLookup.ContainsKey(oldIndex2))
                             {
-                                subIndexLookup2.Add(oldIndex2, newIndex2);
+                                subVboIndexLookup.Add(oldIndex2, newIndex2);
                             }
 
                             if (checkForSharedPositions)
                             {
-                                subVertexLookup2.Add(vert2.position);
+                                subVboVertexLookup.Add(vert2.position);
                             }
                         }
 
                         if (newIndex3 == -1)
                         {
                             newIndex3 = subVbo.AddVert(vert3);
-                            if (checkForSharedVertices && !subIndexLookup2.ContainsKey(oldIndex3))
+                            if (checkForSharedVertices && !subVboIndexLookup.ContainsKey(oldIndex3))
                             {
-                                subIndexLookup2.Add(oldIndex3, newIndex3);
+                                subVboIndexLookup.Add(oldIndex3, newIndex3);
                             }
 
                             // The position set ignores duplicates anyway, so this Contains check
                             // does not change the result.
-                            if (checkForSharedPositions && !subVertexLookup2.Contains(vert3.position))
+                            if (checkForSharedPositions && !subVboVertexLookup.Contains(vert3.position))
                             {
-                                subVertexLookup2.Add(vert3.position);
+                                subVboVertexLookup.Add(vert3.position);
                             }
                         }
 
