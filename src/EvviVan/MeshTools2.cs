@@ -162,7 +162,7 @@ namespace EvviVan
             Debug.Log("Adding Renderers");
             StartEditorCoroutine(m_BaseVbo.AddRenderer(transform, combineChildren));
 
-            Debug.Log("AddRenderer complete: Total Vertex Count: " + m_BaseVbo.tempCount + " : " + m_BaseVbo.vertexCount);
+            Debug.Log("AddRenderer complete: Total Vertex Count: " + m_BaseVbo.addedVertexCount + " : " + m_BaseVbo.vertexCount);
             // An empty result ends the run before any objects are created.
             if (m_BaseVbo.vertexCount == 0)
             {

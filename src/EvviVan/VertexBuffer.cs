@@ -55,7 +55,7 @@ namespace EvviVan
         public static System.Diagnostics.Stopwatch s_Stopwatch = null;
         public static bool s_Cancelled;
         public static int s_NumberOfItems;
-        public int tempCount = 0;
+        public int addedVertexCount = 0;
 
         public VertexBuffer(string name, Transform root)
         {
@@ -910,7 +910,7 @@ namespace EvviVan
         /// </summary>
         private int AddVert(VertexData vert)
         {
-            tempCount++;
+            addedVertexCount++;
             vert.SetDirty();
             m_Vertices.Add(vert);
             return m_Vertices.Count - 1;
