@@ -992,8 +992,7 @@ namespace EvviVan
                 return getCount() - 1;
             }
 
-            int parentIndex = (int) Mathf.Floor((index - 1) / 2);
-            return parentIndex;
+            return (index - 1) / 2;
         }
 
         /// <summary>
