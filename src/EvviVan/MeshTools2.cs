@@ -315,7 +315,7 @@ namespace EvviVan
                 {
                     // Replacements are resolved first so positions come from the surviving
                     // vertices.
-                    MakeReplacments();
+                    MakeReplacements();
                     Vector3 vertex0 = VertexBuffer.s_Vertices[m_Indices[0]].position;
                     Vector3 vertex1 = VertexBuffer.s_Vertices[m_Indices[1]].position;
                     Vector3 vertex2 = VertexBuffer.s_Vertices[m_Indices[2]].position;
@@ -323,8 +323,8 @@ namespace EvviVan
                     float bSide = (vertex1 - vertex2).magnitude;
                     float cSide = (vertex2 - vertex0).magnitude;
                     // Heron's formula. Sides 3, 4, 5 give s=6 and sqrt(6*3*2*1)=6.
-                    float semiPerimiter = (aSide + bSide + cSide) / 2;
-                    m_Area = Mathf.Sqrt(semiPerimiter * (semiPerimiter - aSide) * (semiPerimiter - bSide) * (semiPerimiter - cSide));
+                    float semiPerimeter = (aSide + bSide + cSide) / 2;
+                    m_Area = Mathf.Sqrt(semiPerimeter * (semiPerimeter - aSide) * (semiPerimeter - bSide) * (semiPerimeter - cSide));
                     // Zero-area triangles are registered once for removal.
                     if (m_Area == 0)
                     {
@@ -342,7 +342,7 @@ namespace EvviVan
             {
                 if (m_Normal == Vector3.zero)
                 {
-                    MakeReplacments();
+                    MakeReplacements();
                     Vector3 vertex0 = VertexBuffer.s_Vertices[m_Indices[0]].position;
                     Vector3 vertex1 = VertexBuffer.s_Vertices[m_Indices[1]].position;
                     Vector3 vertex2 = VertexBuffer.s_Vertices[m_Indices[2]].position;
@@ -365,7 +365,7 @@ namespace EvviVan
             m_Normal = Vector3.zero;
         }
 
-        private void MakeReplacments()
+        private void MakeReplacements()
         {
             for (int i = 0; i < m_Indices.Count; i++)
             {
