@@ -122,7 +122,7 @@ namespace UnityEngine.UI
                 SetWantedValues();
 
                 // The animator is optional; the bool parameter just mirrors isOn.
-                if(animator != null && animator != null) 
+                if(animator != null) 
                     animator.SetBool(isOnParameter, isOn);
 
                 // An inactive object cannot run coroutines, so it snaps to the end state instead.
