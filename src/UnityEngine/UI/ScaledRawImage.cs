@@ -71,7 +71,7 @@ namespace UnityEngine.UI
                     // ScaleAndCrop
                     // Use the smaller ratio from the ui area and the texture as the scale factor for 1 pixel 
                     // Then figure out the width/height for the uvRect using the ui area and the scale factor
-                    float uiToTextureratio = ((float)tex.width / tex.height < (float)uiRect.width / uiRect.height) ? (float)uiRect.width / tex.width : (float)uiRect.height / tex.height;
+                    float uiToTextureratio = ((float)tex.width / tex.height < uiRect.width / uiRect.height) ? uiRect.width / tex.width : uiRect.height / tex.height;
                     // Example: a 200x100 texture in a 100x100 rect has ratio 2, which is not below
                     // 1, so the factor is 100/100 = 1. That gives uvWidth 0.5 and uvHeight 1: only
                     // half the width fits.
@@ -90,7 +90,7 @@ namespace UnityEngine.UI
                     // ScaleToFit
                     // Use the larger ratio from the ui area and the texture as the scale factor for 1 pixel 
                     // Do the calculation then same as the previous one     
-                    uiToTextureratio = ((float)tex.width / tex.height > (float)uiRect.width / uiRect.height) ? (float)uiRect.width / tex.width : (float)uiRect.height / tex.height;
+                    uiToTextureratio = ((float)tex.width / tex.height > uiRect.width / uiRect.height) ? uiRect.width / tex.width : uiRect.height / tex.height;
                     // With the same 200x100 texture and 100x100 rect, 2 > 1 gives a factor of 0.5.
                     // That yields uvWidth 1 and uvHeight 2, so the whole texture fits with spare
                     // height.
