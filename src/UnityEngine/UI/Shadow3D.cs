@@ -86,8 +86,7 @@ namespace UnityEngine.UI
             {
                 var vt = verts[i];
                 verts.Add(vt);
-                var v = vt.position + distance;    // Here is where we modify the position of the duplicated verts
-                vt.position = v;
+                vt.position += distance;    // Here is where we modify the position of the duplicated verts
                 var newColor = color;
                 if (m_UseGraphicAlpha)
                     // maintain the same alpha so it follows against the original image
