@@ -119,13 +119,13 @@ namespace LineWorks
         /// </summary>
         public static int GetCacheKey(int obj1, int obj2)
         {
-            int c = 1;
-            int d = 31;
+            int key = 1;
+            int multiplier = 31;
 
-            c = d * c + obj1;
-            c = d * c + obj2;
+            key = multiplier * key + obj1;
+            key = multiplier * key + obj2;
 
-            return c;
+            return key;
         }
         /// <summary>
         /// Folds the ids in order with multiplier 31, so the key is 29791 + 961*obj1 + 31*obj2 +
@@ -134,14 +134,14 @@ namespace LineWorks
         /// </summary>
         public static int GetCacheKey(int obj1, int obj2, int obj3)
         {
-            int c = 1;
-            int d = 31;
+            int key = 1;
+            int multiplier = 31;
 
-            c = d * c + obj1;
-            c = d * c + obj2;
-            c = d * c + obj3;
+            key = multiplier * key + obj1;
+            key = multiplier * key + obj2;
+            key = multiplier * key + obj3;
 
-            return c;
+            return key;
         }
 
         protected static Vector2 CalcPerpendicular(Vector2 v0)
