@@ -55,7 +55,7 @@ namespace EvviVan
         public static System.Diagnostics.Stopwatch s_Stopwatch = null;
         public static bool s_Cancelled;
         public static int s_NumberOfItems;
-        public int tempCount = 0;
+        public int addedVertexCount = 0;
 
         public VertexBuffer(string name, Transform root)
         {
@@ -272,7 +272,7 @@ namespace EvviVan
             Vector4[] tangs = originalMesh.tangents;
             Vector2[] uv_0s = originalMesh.uv;
             Vector2[] uv_1s = originalMesh.uv2;
-            Color32[] clors = originalMesh.colors32;
+            Color32[] colors = originalMesh.colors32;
 
             int totalIterations = verts.Length;
             for (int subIndex = 0; subIndex < originalMesh.subMeshCount; subIndex++)
@@ -313,9 +313,9 @@ namespace EvviVan
                     vert.uv1 = uv_1s[vIndex];
                 }
 
-                if (vIndex < clors.Length)
+                if (vIndex < colors.Length)
                 {
-                    vert.color = clors[vIndex];
+                    vert.color = colors[vIndex];
                 }
 
 
@@ -638,50 +638,50 @@ namespace EvviVan
                         }
 
                         var subVbo = subDividedVbos[subVboIndex];
-                        var subIndexLookup2 = indexLookup[subVboIndex];
-                        var subVertexLookup2 = vertexLookup[subVboIndex];
+                        var subVboIndexLookup = indexLookup[subVboIndex];
+                        var subVboVertexLookup = vertexLookup[subVboIndex];
 
                         if (newIndex1 == -1)
                         {
                             newIndex1 = subVbo.AddVert(vert1);
-                            if (checkForSharedVertices && !subIndexLookup2.ContainsKey(oldIndex1))
+                            if (checkForSharedVertices && !subVboIndexLookup.ContainsKey(oldIndex1))
                             {
-                                subIndexLookup2.Add(oldIndex1, newIndex1);
+                                subVboIndexLookup.Add(oldIndex1, newIndex1);
                             }
 
                             if (checkForSharedPositions)
                             {
-                                subVertexLookup2.Add(vert1.position);
+                                subVboVertexLookup.Add(vert1.position);
                             }
                         }
 
                         if (newIndex2 == -1)
                         {
                             newIndex2 = subVbo.AddVert(vert2);
-                            if (checkForSharedVertices && !subIndexLookup2.ContainsKey(oldIndex2))
+                            if (checkForSharedVertices && !subVboIndexLookup.ContainsKey(oldIndex2))
                             {
-                                subIndexLookup2.Add(oldIndex2, newIndex2);
+                                subVboIndexLookup.Add(oldIndex2, newIndex2);
                             }
 
                             if (checkForSharedPositions)
                             {
-                                subVertexLookup2.Add(vert2.position);
+                                subVboVertexLookup.Add(vert2.position);
                             }
                         }
 
                         if (newIndex3 == -1)
                         {
                             newIndex3 = subVbo.AddVert(vert3);
-                            if (checkForSharedVertices && !subIndexLookup2.ContainsKey(oldIndex3))
+                            if (checkForSharedVertices && !subVboIndexLookup.ContainsKey(oldIndex3))
                             {
-                                subIndexLookup2.Add(oldIndex3, newIndex3);
+                                subVboIndexLookup.Add(oldIndex3, newIndex3);
                             }
 
                             // The position set ignores duplicates anyway, so this Contains check
                             // does not change the result.
-                            if (checkForSharedPositions && !subVertexLookup2.Contains(vert3.position))
+                            if (checkForSharedPositions && !subVboVertexLookup.Contains(vert3.position))
                             {
-                                subVertexLookup2.Add(vert3.position);
+                                subVboVertexLookup.Add(vert3.position);
                             }
                         }
 
@@ -910,7 +910,7 @@ namespace EvviVan
         /// </summary>
         private int AddVert(VertexData vert)
         {
-            tempCount++;
+            addedVertexCount++;
             vert.SetDirty();
             m_Vertices.Add(vert);
             return m_Vertices.Count - 1;
@@ -992,8 +992,7 @@ namespace EvviVan
                 return getCount() - 1;
             }
 
-            int parentIndex = (int) Mathf.Floor((index - 1) / 2);
-            return parentIndex;
+            return (index - 1) / 2;
         }
 
         /// <summary>
@@ -1079,13 +1078,13 @@ namespace EvviVan
             // Every surviving corner of the removed vertex's triangles now has a stale cost. Each
             // is marked dirty and re-sorted in turn, so the heap recomputes and places it before
             // the next one is touched.
-            for (int triangles = 0; triangles < minVertex.triangles.Count; triangles++)
+            for (int i = 0; i < minVertex.triangles.Count; i++)
             {
                 // The triangles list holds the offset of a triangle's first index in its submesh
                 // list, so +1 and +2 reach the other two corners.
-                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles]]));
-                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 1]));
-                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[triangles] + 2]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[i]]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[i] + 1]));
+                Resort(SurvivingVertex(s_Submeshes[minVertex.subMesh][minVertex.triangles[i] + 2]));
             }
         }
 
