@@ -10,8 +10,8 @@ using Xunit;
 
 namespace App.Tests.Jobs
 {
-    // Jobs A1/A2 and A13-A18 (startup and app mode, camera controls, birth date and first-time screens,
-    // messages and links, analytics, screens, reset) from the start, and the rules they rest on.
+    // Startup and app mode, camera controls, birth date and first-time screens, messages and links,
+    // analytics, screens and reset from the start, and the rules they rest on.
     [Collection("Engine")]
     public class AppJobs
     {
@@ -43,7 +43,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A1A2_DebugBuildStartsInDevelopmentAndTestModeClearsPrefsAndShowsItsMessage()
+        public void DebugBuildStartsInDevelopmentAndTestModeClearsPrefsAndShowsItsMessage()
         {
             using (var app = new AppHarness())
             {
@@ -79,7 +79,7 @@ namespace App.Tests.Jobs
         [Theory]
         [InlineData("offline", "Could Not Connect To Server!", "")]
         [InlineData("newer", "New Version Available!", "LATER")]
-        public void A1_StartupMessages(string variant, string title, string no)
+        public void StartupMessages(string variant, string title, string no)
         {
             var edit = variant == "offline" ? (h, b) => h.Server.Dispose() : Live("min_version=\"1.0\"", "min_version=\"9.0\"");
             using (var app = new AppHarness(edit, false))
@@ -96,7 +96,7 @@ namespace App.Tests.Jobs
 
         // A broken baked app data: the startup failure message, whose button quits.
         [Fact]
-        public void A1_FailedBakedAppDataShowsStartupFailureAndQuits()
+        public void FailedBakedAppDataShowsStartupFailureAndQuits()
         {
             using (var app = new AppHarness((h, baked) => { File.WriteAllText(Path.Combine(baked, "appdata.xml"), "not xml"); DataStore.appData = null; }, false))
             {
@@ -108,7 +108,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A13_FlashFrontCameraPauseAndTapToFocus()
+        public void FlashFrontCameraPauseAndTapToFocus()
         {
             using (var app = new AppHarness())
             {
@@ -142,7 +142,7 @@ namespace App.Tests.Jobs
 
         // A phone without torch or front camera: the flash probe fails (toggle hidden); a failed switch hides the front-camera toggle.
         [Fact]
-        public void A13_NoFlashAndNoFrontCameraDowngrade()
+        public void NoFlashAndNoFrontCameraDowngrade()
         {
             using (var app = new AppHarness((h, b) => VuforiaHost.hasFlash = VuforiaHost.hasFrontCamera = false))
             {
@@ -156,7 +156,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A14_FirstLaunchAsksBirthDateThenFirstTimeScreenAndMenuReopensIt()
+        public void FirstLaunchAsksBirthDateThenFirstTimeScreenAndMenuReopensIt()
         {
             using (var app = new AppHarness(null, false, true))
             {
@@ -184,7 +184,7 @@ namespace App.Tests.Jobs
 
         // Day count: leap February keeps the 29th, a 30-day month turns the 31st into the 30th. Age: whole years to the birthday.
         [Fact]
-        public void A14_DaysPerMonthAndAgeFromBirthDate()
+        public void DaysPerMonthAndAgeFromBirthDate()
         {
             using (var app = new AppHarness(null, false, true))
             {
@@ -204,7 +204,7 @@ namespace App.Tests.Jobs
         // The app data's own message: only its non-empty parts show; its yes sends OnOpenHelpLinkPressed to the
         // AppManager object, whose help message opens the support URL; a link's Cancel opens nothing.
         [Fact]
-        public void A15_MessagePartsSendMessageAndLinks()
+        public void MessagePartsSendMessageAndLinks()
         {
             using (var app = new AppHarness(Live("<settings", "<message title=\"Welcome\" yes_text=\"HELP\" yes_message=\"OnOpenHelpLinkPressed\" />\n  <settings"), false))
             {
@@ -231,7 +231,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A16_EventsReachAnalyticsFromAge13()
+        public void EventsReachAnalyticsFromAge13()
         {
             using (var app = new AppHarness(null, false, true))
             {
@@ -253,7 +253,7 @@ namespace App.Tests.Jobs
 
         // A child (born 2020): no analytics event, and a target with minimum_age 13 stays hidden while one without shows.
         [Fact]
-        public void A14A16_UnderThirteenGetsNoAnalyticsAndNoAgeGatedContent()
+        public void UnderThirteenGetsNoAnalyticsAndNoAgeGatedContent()
         {
             using (var app = new AppHarness(Live("<target name=\"dragon\"", "<target minimum_age=\"13\" name=\"dragon\""), false, true))
             {
@@ -272,7 +272,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A17_BackReturnsToMainAndPauseResumeKeepsTheScreen()
+        public void BackReturnsToMainAndPauseResumeKeepsTheScreen()
         {
             using (var app = new AppHarness())
             {
@@ -292,7 +292,7 @@ namespace App.Tests.Jobs
         // The screen to restore: a dismissed message goes back to the menu it covered; a video that ends goes back to
         // the menu, not to the video or a message.
         [Fact]
-        public void A17_RestoredScreenAfterMessageAndVideo()
+        public void RestoredScreenAfterMessageAndVideo()
         {
             using (var app = new AppHarness((h, baked) => File.WriteAllBytes(Path.Combine(baked, "clip.mp4"), new byte[16])))
             {
@@ -308,7 +308,7 @@ namespace App.Tests.Jobs
         }
 
         [Fact]
-        public void A18_ResetClearsPrefsAndCacheAndStartsAgain()
+        public void ResetClearsPrefsAndCacheAndStartsAgain()
         {
             using (var app = new AppHarness())
             {
