@@ -969,9 +969,9 @@ namespace EvviVan
                 {
                     if (_prevUiMode == UIMode.Review)
                     {
-                        foreach (var TrackableActive in _capturedTrackables)
+                        foreach (var trackable in _capturedTrackables)
                         {
-                            TrackableActive.ApplyOverrides("on_released");
+                            trackable.ApplyOverrides("on_released");
                         }
                         _capturedTrackables.Clear();
                     }
@@ -1583,9 +1583,9 @@ namespace EvviVan
             _capturedTrackables = targetTracker.TrackedTrackables;
 
             // Toggle trackable GO's to capture modes.
-            foreach (var TrackableActive in _capturedTrackables)
+            foreach (var trackable in _capturedTrackables)
             {
-                TrackableActive.ApplyOverrides("on_captured");
+                trackable.ApplyOverrides("on_captured");
             }
 
             if (_recordingDurationImages != null && _recordingDurationImages.Length > 0)
@@ -1803,9 +1803,9 @@ namespace EvviVan
             _capturedTrackables = targetTracker.TrackedTrackables;
 
             // Toggle trackable GO's to capture modes.
-            foreach (var TrackableActive in _capturedTrackables)
+            foreach (var trackable in _capturedTrackables)
             {
-                TrackableActive.ApplyOverrides("on_captured");
+                trackable.ApplyOverrides("on_captured");
             }
 
             // Play the Camera Shutter Sound
