@@ -215,9 +215,9 @@ namespace EvviVan
         public void CalculateReferences()
         {
             // NOTE: Connect bundle references.
-            foreach (TemplateDefinition TD in _templates)
+            foreach (TemplateDefinition template in _templates)
             {
-                RecursivelyFindAllReferences(TD);
+                RecursivelyFindAllReferences(template);
             }
             foreach (CollectionData collection in _collections)
             {
