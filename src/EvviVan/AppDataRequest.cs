@@ -16,7 +16,7 @@ namespace EvviVan
         protected string _xmlText;
         protected bool _firstTry = true;
 
-        /// <summary>AdatDataRequest loads the appdata.xml from either a predownloaded file at dataPath, or from the server 
+        /// <summary>AppDataRequest loads the appdata.xml from either a predownloaded file at dataPath, or from the server 
         /// at serverDataPath (and then writes that file to disk).</summary>
         /// <param name="fileName">The xml file name (appData.xml)</param>
         /// <param name="timeOut"></param>
@@ -151,7 +151,7 @@ namespace EvviVan
         /// </summary>
         protected IEnumerator DownloadOrReadTextAtUrl(string url, bool useUniWeb = false)
         {
-            // This value is never read within the shown code.
+            // Nothing reads this value.
             _firstTry = true;
             float startProgress = _progress;
             _xmlText = string.Empty;

@@ -8,7 +8,7 @@ namespace EvviVan {
         protected string _url;
         protected HTTP.Request _www;
         /// <summary>
-        /// Never read within the shown code.
+        /// Nothing reads it.
         /// </summary>
         protected int _version = -1;
 
