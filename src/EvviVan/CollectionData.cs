@@ -51,7 +51,7 @@ namespace EvviVan
 
         #endregion // Data Fields
 
-        #region Data Fields
+        #region Properties
 
         [XmlIgnore]
         public string          PrettyName
@@ -138,9 +138,9 @@ namespace EvviVan
             }
         }
 
-        #endregion // Data Fields
+        #endregion // Properties
 
-        #region ISource Interface
+        #region INameable and IFileable
 
         [XmlIgnore]
         public string            Name
@@ -168,6 +168,6 @@ namespace EvviVan
             set { if (value != _bakedFileVersion) { _bakedFileVersion = value; } }
         }
         
-        #endregion // ISource Interface
+        #endregion // INameable and IFileable
     }
 }

@@ -42,7 +42,7 @@ namespace EvviVan
         
         #endregion // Data Fields
 
-        #region Data Fields
+        #region Properties
 
         [XmlIgnore]
         public string          PrettyName
@@ -86,6 +86,6 @@ namespace EvviVan
             set { if (_minimumAge != value) { _minimumAge = value; } }
         }
 
-        #endregion // Data Fields
+        #endregion // Properties
     }
 }
