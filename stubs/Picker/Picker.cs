@@ -24,7 +24,7 @@ namespace Picker
         public void ScrollTo(PickerItem item, bool immediate)
         {
             if (item == null) return;
-            Transform parent = content != null ? (Transform)content : item.transform.parent;
+            Transform parent = content != null ? content : item.transform.parent;
             int index = 0, count = 0;
             if (parent != null)
             {
