@@ -68,7 +68,6 @@ namespace EvviVan
         {
             get
             {
-                var birthDate = DataStore.birthDate;
                 // With no saved birth date this falls back to today, so the age is 0.
                 return Years (birthDate, DateTime.Today);
             }
