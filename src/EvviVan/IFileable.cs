@@ -5,7 +5,7 @@ namespace EvviVan
     /// </summary>
     public interface IFileable : IRevisable, IDirtyable, ISelectable
     {
-        int FileVersion { get; set; } // major, last save index
-        int BakedFileVersion { get; set; } // minor, save revision
+        int FileVersion { get; set; } // the latest version, from the app data
+        int BakedFileVersion { get; set; } // the version of the copy shipped with the app
     }
 }
